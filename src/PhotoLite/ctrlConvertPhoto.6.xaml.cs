@@ -1,0 +1,734 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using System.Runtime.InteropServices;
+
+namespace PhotoLite
+{
+    public partial class ctrlConvertPhoto
+    {
+        private enum ViewType
+        {
+            Single = 0,
+            Dual = 1,
+            Split = 2
+        }
+
+        private enum ViewSize
+        {
+            Full = 0,
+            Fill = 1,
+            Fit = 2
+        }
+
+        /// <summary>
+        /// COM calls these methods by vtable slot, so the declaration order must stay
+        /// CreateInstance, LockServer, GetLicInfo, RequestLicKey, CreateInstanceLic. Reordering or
+        /// inserting a member shifts every later slot, and the GUID must stay that of this
+        /// interface.
+        /// </summary>
+        [ComImport]
+        [Guid("B196B28F-BAB4-101A-B69C-00AA00341D07")]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IClassFactory2
+        {
+            [return: MarshalAs(UnmanagedType.Interface)]
+            object CreateInstance([In, MarshalAs(UnmanagedType.Interface)] object unused, [In, MarshalAs(UnmanagedType.LPStruct)] Guid iid);
+
+            void LockServer(int fLock);
+
+            IntPtr GetLicInfo();
+            [return: MarshalAs(UnmanagedType.BStr)]
+            string RequestLicKey([In, MarshalAs(UnmanagedType.U4)] int reserved);
+
+            [return: MarshalAs(UnmanagedType.Interface)]
+            object CreateInstanceLic(
+                [In, MarshalAs(UnmanagedType.Interface)] object pUnkOuter,
+                [In, MarshalAs(UnmanagedType.Interface)] object pUnkReserved,
+                [In, MarshalAs(UnmanagedType.LPStruct)] Guid iid,
+                [In, MarshalAs(UnmanagedType.BStr)] string bstrKey);
+        }
+
+        /// <summary>
+        /// Members combine with OR, and the composites are computed that way. CLSCTX_INPROC is 0x1
+        /// | 0x2 = 0x3, CLSCTX_SERVER is 0x1 | 0x4 | 0x10 = 0x15, and CLSCTX_ALL adds 0x2 to give
+        /// 0x17.
+        /// </summary>
+        [Flags()]
+        private enum CLSCTX : uint
+        {
+            CLSCTX_INPROC_SERVER = 0x1,
+            CLSCTX_INPROC_HANDLER = 0x2,
+            CLSCTX_LOCAL_SERVER = 0x4,
+            CLSCTX_INPROC_SERVER16 = 0x8,
+            CLSCTX_REMOTE_SERVER = 0x10,
+            CLSCTX_INPROC_HANDLER16 = 0x20,
+            CLSCTX_RESERVED1 = 0x40,
+            CLSCTX_RESERVED2 = 0x80,
+            CLSCTX_RESERVED3 = 0x100,
+            CLSCTX_RESERVED4 = 0x200,
+            CLSCTX_NO_CODE_DOWNLOAD = 0x400,
+            CLSCTX_RESERVED5 = 0x800,
+            CLSCTX_NO_CUSTOM_MARSHAL = 0x1000,
+            CLSCTX_ENABLE_CODE_DOWNLOAD = 0x2000,
+            CLSCTX_NO_FAILURE_LOG = 0x4000,
+            CLSCTX_DISABLE_AAA = 0x8000,
+            CLSCTX_ENABLE_AAA = 0x10000,
+            CLSCTX_FROM_DEFAULT_CONTEXT = 0x20000,
+            CLSCTX_INPROC = (CLSCTX_INPROC_SERVER | CLSCTX_INPROC_HANDLER),
+            CLSCTX_SERVER = (CLSCTX_INPROC_SERVER | CLSCTX_LOCAL_SERVER | CLSCTX_REMOTE_SERVER),
+            CLSCTX_ALL = (CLSCTX_SERVER | CLSCTX_INPROC_HANDLER)
+        }
+
+        /// <summary>
+        /// Values are EXIF tag numbers and must not be renumbered. Latitude (0x0002) and longitude
+        /// (0x0004) are tags inside the GPS sub-IFD, while the other three are main-IFD tags, so
+        /// the same number can mean a different tag elsewhere.
+        /// </summary>
+        private enum ExifData
+        {
+            GpsLatitude = (int)0x0002,  // 緯度
+            GpsLongitude = (int)0x0004,  // 経度
+            Software = (int)0x0131,  // ソフトウェア
+            DateTime = (int)0x0132,  // 更新日時
+            Camera = (int)0x0110,  // カメラ機種
+        }
+
+        #region 画面レイアウト
+        internal ctrlConvertPhoto UserControl;
+        internal Grid LayoutRoot;
+        internal StackPanel stackProfiles;
+        internal Button btnProfile1;
+        internal TextBlock txtProfile1;
+        internal Button btnProfile2;
+        internal TextBlock txtProfile2;
+        internal Button btnProfile3;
+        internal TextBlock txtProfile3;
+        internal Button btnProfile4;
+        internal TextBlock txtProfile4;
+        internal Button btnProfile5;
+        internal TextBlock txtProfile5;
+        internal Button btnProfile6;
+        internal TextBlock txtProfile6;
+        internal Grid grid_PreviewAndList;
+        internal Grid gridPreview;
+        internal Grid grid_ViewSelection;
+        internal TextBlock txtTabView;
+        internal Button btnViewCompare;
+        internal Button btnViewDual;
+        internal Button btnViewSplit;
+        internal Button btnToggleCompare;
+        internal StackPanel stackBtnZoom;
+        internal Button btnViewFitSize;
+        internal Button btnViewFillSize;
+        internal Button btnViewFullSize;
+        internal StackPanel stackZoom;
+        internal TextBlock txtTabViewSize;
+        internal Grid gridCompareView;
+        internal TextBlock txtCompareOriginal;
+        internal TextBlock txtCompareEnhanced;
+        internal ScrollViewer scrollListOriginal;
+        internal Image imgSingleOriginal;
+        internal ScrollViewer scrollListPreview;
+        internal Image imgSinglePreview;
+        internal TranslateTransform imageTransform;
+        internal Grid gridDualView;
+        internal Grid grid_Original;
+        internal ScrollViewer scrollDualOriginal;
+        internal Image imgDualOriginal;
+        internal Button button_OpenFile;
+        internal Grid grid_Preview;
+        internal TextBlock txt_PreviewRight;
+        internal TextBlock txt_OriginalRight;
+        internal ScrollViewer scrollDualPreview;
+        internal Grid grid_PreviewImgContainer;
+        internal Image imgDualPreview;
+        /// <summary>
+        /// Added to grid_PreviewImgContainer after imgDualPreview, so it draws on top of the
+        /// enhanced image in the same cell.
+        /// </summary>
+        internal Image imgDualOriginal_Copy;
+        internal Button button_SaveFile;
+        internal Grid gridSplitView;
+        internal ScrollViewer scrollSplitOriginal;
+        internal Image imgSplitOriginal;
+        internal ScrollViewer scrollSplitPreview;
+        internal Image imgSplitPreview;
+        internal Grid gridWorking;
+        internal StackPanel stackEdit;
+        internal Button btnEditRotateLeft;
+        internal Button btnEditRotateRight;
+        internal Button btnEditUseForAll;
+        internal Button btnEditBack;
+        internal Button btnEditNext;
+        internal Grid stackSingleEnhance;
+        internal CheckBox checkEnhanceSingle;
+        internal DockPanel stackEnhanceSingle;
+        internal CheckBox checkAutoColorSingle;
+        internal Slider qualitySliderSingle;
+        internal Grid gridListview;
+        internal TextBlock txtTabList;
+        internal Button btnOpenPhoto;
+        internal Button btnOpenCamera;
+        internal Button btnOpenFolder;
+        internal CheckBox checkSubFolder;
+        internal Button btnShowListView;
+        internal Button btnShowImageView;
+        internal ListView listViewPhoto;
+        internal GridViewColumn lvCheckColumn;
+        internal ListBox imgViewPhoto;
+        internal TextBlock txtTabImageCount;
+        internal Grid grid_OutputSettings;
+        internal TextBlock txtTabOutput;
+        internal TextBlock txtTabOutputSize;
+        internal Button btnOpenPhoto_Copy;
+        internal Button btnOpenPhoto_Copy1;
+        internal Button btnOpenPhoto_Copy2;
+        internal Button btnOpenPhoto_Copy3;
+        internal Button btnOpenPhoto_Copy4;
+        internal WrapPanel settingsPanel;
+        internal StackPanel stackOutput;
+        internal ComboBox comboOutput;
+        internal StackPanel stackFormat;
+        internal ComboBox comboFormat;
+        internal StackPanel stackJpegQuality;
+        internal Slider jpegQualitySlider;
+        internal StackPanel stackDisplaySize;
+        internal ComboBox comboSize;
+        internal Button btnAddResolution;
+        internal Button btnDelResolution;
+        internal StackPanel stackScaling;
+        internal ComboBox comboScaling;
+        internal CheckBox checkChangeDisplaysize;
+        internal StackPanel stackFitImage;
+        internal RadioButton radioBlackBorder;
+        internal RadioButton radioCutBorder;
+        internal RadioButton radioStretchBorder;
+        internal CheckBox checkEnhance;
+        internal StackPanel stackEnhance;
+        internal CheckBox checkAutoOptimize;
+        internal Rectangle rectHideOptimize;
+        internal TextBlock txtTabOptimize;
+        internal Button btnStartPhotoConvert;
+        internal Button btnTargetPath;
+        internal TextBlock TextboxConvertPath;
+        /// <summary>
+        /// Added to LayoutRoot after the profile, preview/list and output-settings grids, so it
+        /// lies above all of them. border_Convert is added after it and stays above the overlay.
+        /// </summary>
+        internal Rectangle rect_DisableGui;
+        internal Border border_Convert;
+        internal Grid gridConvert;
+        internal TextBlock txtInfoFile;
+        internal TextBlock txtInfoOutput;
+        internal TextBlock txtInfoFormat;
+        internal TextBlock txtInfoResolution;
+        internal TextBlock txtInfoQuality;
+        internal ProgressBar progConvertCurrent;
+        internal ProgressBar progConvertAll;
+        internal TextBlock txtConvertAll;
+        internal TextBlock txtConvertStatus;
+        internal Button btnOpenOutputPath;
+        internal Button btnCancelConvert;
+        internal Button btnConvertDone;
+        internal CheckBox checkBoxShutdown;
+        internal StackPanel stackManuelEnhance;
+        internal Slider qualitySlider;
+        internal CheckBox checkAutoColor;
+
+        /// <summary>
+        /// Builds the whole tree in code. Children added later to the same Grid draw above earlier
+        /// ones, so changing the Add order changes which panel covers which. Right mouse down/up on
+        /// grid_PreviewImgContainer reuse the left-button handlers, so both buttons act alike
+        /// there. The two photo lists each call CreatePhotoContextMenu, so each gets its own menu.
+        /// </summary>
+        public void InitializeComponent()
+        {
+            UserControl = this;
+
+            LayoutRoot = new Grid();
+            this.Content = LayoutRoot;
+
+            // プロファイル
+            stackProfiles = new StackPanel { Orientation = Orientation.Horizontal };
+            LayoutRoot.Children.Add(stackProfiles);
+
+            btnProfile1 = CreateProfileButton(out txtProfile1, btnProfile1_Click);
+            btnProfile2 = CreateProfileButton(out txtProfile2, btnProfile2_Click);
+            btnProfile3 = CreateProfileButton(out txtProfile3, btnProfile3_Click);
+            btnProfile4 = CreateProfileButton(out txtProfile4, btnProfile4_Click);
+            btnProfile5 = CreateProfileButton(out txtProfile5, btnProfile5_Click);
+            btnProfile6 = CreateProfileButton(out txtProfile6, btnProfile6_Click);
+
+            // プレビューとリスト
+            grid_PreviewAndList = new Grid();
+            LayoutRoot.Children.Add(grid_PreviewAndList);
+
+            gridPreview = new Grid();
+            gridPreview.SizeChanged += gridPreview_SizeChanged;
+            grid_PreviewAndList.Children.Add(gridPreview);
+
+            grid_ViewSelection = new Grid();
+            gridPreview.Children.Add(grid_ViewSelection);
+
+            txtTabView = new TextBlock();
+            grid_ViewSelection.Children.Add(txtTabView);
+
+            btnViewCompare = new Button();
+            btnViewCompare.Click += btnViewCompare_Click;
+            grid_ViewSelection.Children.Add(btnViewCompare);
+
+            btnViewDual = new Button();
+            btnViewDual.Click += btnViewDual_Click;
+            grid_ViewSelection.Children.Add(btnViewDual);
+
+            btnViewSplit = new Button();
+            btnViewSplit.Click += btnViewSplit_Click;
+            grid_ViewSelection.Children.Add(btnViewSplit);
+
+            btnToggleCompare = new Button();
+            btnToggleCompare.PreviewMouseLeftButtonDown += btnViewCompare_PreviewMouseLeftButtonDown;
+            btnToggleCompare.PreviewMouseLeftButtonUp += btnViewCompare_PreviewMouseLeftButtonUp;
+            grid_ViewSelection.Children.Add(btnToggleCompare);
+
+            stackBtnZoom = new StackPanel { Orientation = Orientation.Horizontal };
+            grid_ViewSelection.Children.Add(stackBtnZoom);
+
+            btnViewFitSize = new Button();
+            btnViewFitSize.Click += btnViewFitSize_Click;
+            stackBtnZoom.Children.Add(btnViewFitSize);
+
+            btnViewFillSize = new Button();
+            btnViewFillSize.Click += btnViewFillSize_Click;
+            stackBtnZoom.Children.Add(btnViewFillSize);
+
+            btnViewFullSize = new Button();
+            btnViewFullSize.Click += btnViewFullSize_Click;
+            stackBtnZoom.Children.Add(btnViewFullSize);
+
+            stackZoom = new StackPanel();
+            grid_ViewSelection.Children.Add(stackZoom);
+
+            txtTabViewSize = new TextBlock();
+            stackZoom.Children.Add(txtTabViewSize);
+
+            // 単体表示
+            gridCompareView = new Grid();
+            gridPreview.Children.Add(gridCompareView);
+
+            txtCompareOriginal = new TextBlock();
+            gridCompareView.Children.Add(txtCompareOriginal);
+
+            txtCompareEnhanced = new TextBlock();
+            gridCompareView.Children.Add(txtCompareEnhanced);
+
+            imgSingleOriginal = new Image();
+            imgSingleOriginal.MouseLeftButtonDown += imgSingleOriginal_MouseLeftButtonDown;
+            imgSingleOriginal.MouseLeftButtonUp += imgSingleOriginal_MouseLeftButtonUp;
+            imgSingleOriginal.MouseMove += imgSingleOriginal_MouseMove;
+            scrollListOriginal = new ScrollViewer { Content = imgSingleOriginal };
+            gridCompareView.Children.Add(scrollListOriginal);
+
+            imageTransform = new TranslateTransform();
+            imgSinglePreview = new Image { RenderTransform = imageTransform };
+            imgSinglePreview.MouseLeftButtonDown += imgSinglePreview_MouseLeftButtonDown;
+            imgSinglePreview.MouseLeftButtonUp += imgSinglePreview_MouseLeftButtonUp;
+            imgSinglePreview.MouseMove += imgSinglePreview_MouseMove;
+            scrollListPreview = new ScrollViewer { Content = imgSinglePreview };
+            gridCompareView.Children.Add(scrollListPreview);
+
+            // 左右表示
+            gridDualView = new Grid();
+            gridPreview.Children.Add(gridDualView);
+
+            grid_Original = new Grid();
+            gridDualView.Children.Add(grid_Original);
+
+            imgDualOriginal = new Image();
+            imgDualOriginal.MouseLeftButtonDown += imgDualOriginal_MouseLeftButtonDown;
+            imgDualOriginal.MouseLeftButtonUp += imgDualOriginal_MouseLeftButtonUp;
+            imgDualOriginal.MouseMove += imgDualOriginal_MouseMove;
+            scrollDualOriginal = new ScrollViewer { Content = imgDualOriginal };
+            grid_Original.Children.Add(scrollDualOriginal);
+
+            button_OpenFile = new Button();
+            button_OpenFile.Click += btnOpenPhoto_Click;
+            grid_Original.Children.Add(button_OpenFile);
+
+            grid_Preview = new Grid();
+            gridDualView.Children.Add(grid_Preview);
+
+            txt_PreviewRight = new TextBlock();
+            grid_Preview.Children.Add(txt_PreviewRight);
+
+            txt_OriginalRight = new TextBlock();
+            grid_Preview.Children.Add(txt_OriginalRight);
+
+            grid_PreviewImgContainer = new Grid();
+            grid_PreviewImgContainer.MouseLeftButtonUp += grid_PreviewImgContainer_MouseLeftButtonUp;
+            grid_PreviewImgContainer.PreviewMouseLeftButtonDown += grid_PreviewImgContainer_MouseLeftButtonDown;
+            grid_PreviewImgContainer.PreviewMouseRightButtonDown += grid_PreviewImgContainer_MouseLeftButtonDown;
+            grid_PreviewImgContainer.MouseRightButtonUp += grid_PreviewImgContainer_MouseLeftButtonUp;
+            scrollDualPreview = new ScrollViewer { Content = grid_PreviewImgContainer };
+            grid_Preview.Children.Add(scrollDualPreview);
+
+            imgDualPreview = new Image();
+            imgDualPreview.MouseLeftButtonDown += imgDualPreview_MouseLeftButtonDown;
+            imgDualPreview.MouseLeftButtonUp += imgDualPreview_MouseLeftButtonUp;
+            imgDualPreview.MouseMove += imgDualPreview_MouseMove;
+            grid_PreviewImgContainer.Children.Add(imgDualPreview);
+
+            imgDualOriginal_Copy = new Image();
+            grid_PreviewImgContainer.Children.Add(imgDualOriginal_Copy);
+
+            button_SaveFile = new Button();
+            button_SaveFile.Click += btnStartCurrentPhotoConvert_Click;
+            grid_Preview.Children.Add(button_SaveFile);
+
+            // 分割表示
+            gridSplitView = new Grid();
+            gridPreview.Children.Add(gridSplitView);
+
+            imgSplitOriginal = new Image();
+            imgSplitOriginal.MouseLeftButtonDown += imgSplitOriginal_MouseLeftButtonDown;
+            imgSplitOriginal.MouseLeftButtonUp += imgSplitOriginal_MouseLeftButtonUp;
+            imgSplitOriginal.MouseMove += imgSplitOriginal_MouseMove;
+            scrollSplitOriginal = new ScrollViewer { Content = imgSplitOriginal };
+            gridSplitView.Children.Add(scrollSplitOriginal);
+
+            imgSplitPreview = new Image();
+            imgSplitPreview.MouseLeftButtonDown += imgSplitPreview_MouseLeftButtonDown;
+            imgSplitPreview.MouseLeftButtonUp += imgSplitPreview_MouseLeftButtonUp;
+            imgSplitPreview.MouseMove += imgSplitPreview_MouseMove;
+            scrollSplitPreview = new ScrollViewer { Content = imgSplitPreview };
+            gridSplitView.Children.Add(scrollSplitPreview);
+
+            // 編集
+            gridWorking = new Grid();
+            gridPreview.Children.Add(gridWorking);
+
+            stackEdit = new StackPanel { Orientation = Orientation.Horizontal };
+            gridWorking.Children.Add(stackEdit);
+
+            btnEditRotateLeft = new Button();
+            btnEditRotateLeft.Click += btnEditRotateLeft_Click;
+            stackEdit.Children.Add(btnEditRotateLeft);
+
+            btnEditRotateRight = new Button();
+            btnEditRotateRight.Click += btnEditRotateRight_Click;
+            stackEdit.Children.Add(btnEditRotateRight);
+
+            btnEditUseForAll = new Button();
+            btnEditUseForAll.Click += btnEditUseForAll_Click;
+            stackEdit.Children.Add(btnEditUseForAll);
+
+            btnEditBack = new Button();
+            btnEditBack.Click += btnEditBack_Click;
+            stackEdit.Children.Add(btnEditBack);
+
+            btnEditNext = new Button();
+            btnEditNext.Click += btnEditNext_Click;
+            stackEdit.Children.Add(btnEditNext);
+
+            stackSingleEnhance = new Grid();
+            gridWorking.Children.Add(stackSingleEnhance);
+
+            checkEnhanceSingle = new CheckBox();
+            checkEnhanceSingle.Checked += checkEnhanceSingle_Checked;
+            checkEnhanceSingle.Unchecked += checkEnhanceSingle_Unchecked;
+            stackSingleEnhance.Children.Add(checkEnhanceSingle);
+
+            stackEnhanceSingle = new DockPanel();
+            stackSingleEnhance.Children.Add(stackEnhanceSingle);
+
+            checkAutoColorSingle = new CheckBox();
+            checkAutoColorSingle.Checked += checkAutoColorSingle_Checked;
+            checkAutoColorSingle.Unchecked += checkAutoColorSingle_Unchecked;
+            stackEnhanceSingle.Children.Add(checkAutoColorSingle);
+
+            qualitySliderSingle = new Slider();
+            qualitySliderSingle.ValueChanged += qualitySliderSingle_ValueChanged;
+            qualitySliderSingle.PreviewMouseLeftButtonUp += qualitySliderSingle_PreviewMouseLeftButtonUp;
+            stackEnhanceSingle.Children.Add(qualitySliderSingle);
+
+            // ファイル一覧
+            gridListview = new Grid();
+            gridListview.SizeChanged += gridListview_SizeChanged;
+            grid_PreviewAndList.Children.Add(gridListview);
+
+            txtTabList = new TextBlock();
+            gridListview.Children.Add(txtTabList);
+
+            btnOpenPhoto = new Button();
+            btnOpenPhoto.Click += btnOpenPhoto_Click;
+            gridListview.Children.Add(btnOpenPhoto);
+
+            btnOpenCamera = new Button();
+            btnOpenCamera.Click += btnOpenCamera_Click;
+            gridListview.Children.Add(btnOpenCamera);
+
+            btnOpenFolder = new Button();
+            btnOpenFolder.Click += btnOpenFolder_Click;
+            gridListview.Children.Add(btnOpenFolder);
+
+            checkSubFolder = new CheckBox();
+            gridListview.Children.Add(checkSubFolder);
+
+            btnShowListView = new Button();
+            btnShowListView.Click += btnShowListView_Click;
+            gridListview.Children.Add(btnShowListView);
+
+            btnShowImageView = new Button();
+            btnShowImageView.Click += btnShowImageView_Click;
+            gridListview.Children.Add(btnShowImageView);
+
+            lvCheckColumn = new GridViewColumn();
+            var gridView = new GridView();
+            gridView.Columns.Add(lvCheckColumn);
+
+            listViewPhoto = new ListView { View = gridView, AllowDrop = true, ContextMenu = CreatePhotoContextMenu() };
+            listViewPhoto.Drop += listViewPhotoFiles_Drop;
+            listViewPhoto.PreviewMouseLeftButtonUp += listViewPhoto_PreviewMouseLeftButtonUp;
+            listViewPhoto.KeyDown += listViewPhoto_KeyDown;
+            listViewPhoto.SelectionChanged += listViewPhoto_SelectionChanged;
+            gridListview.Children.Add(listViewPhoto);
+
+            imgViewPhoto = new ListBox { AllowDrop = true, ContextMenu = CreatePhotoContextMenu() };
+            imgViewPhoto.KeyDown += imgViewPhoto_KeyDown;
+            imgViewPhoto.PreviewMouseLeftButtonUp += imgViewPhoto_PreviewMouseLeftButtonUp;
+            imgViewPhoto.Drop += imgViewPhoto_Drop;
+            imgViewPhoto.SelectionChanged += imgViewPhoto_SelectionChanged;
+            gridListview.Children.Add(imgViewPhoto);
+
+            txtTabImageCount = new TextBlock();
+            gridListview.Children.Add(txtTabImageCount);
+
+            // 出力設定
+            grid_OutputSettings = new Grid();
+            LayoutRoot.Children.Add(grid_OutputSettings);
+
+            txtTabOutput = new TextBlock();
+            grid_OutputSettings.Children.Add(txtTabOutput);
+
+            txtTabOutputSize = new TextBlock();
+            grid_OutputSettings.Children.Add(txtTabOutputSize);
+
+            btnOpenPhoto_Copy = new Button();
+            grid_OutputSettings.Children.Add(btnOpenPhoto_Copy);
+
+            btnOpenPhoto_Copy1 = new Button();
+            grid_OutputSettings.Children.Add(btnOpenPhoto_Copy1);
+
+            btnOpenPhoto_Copy2 = new Button();
+            grid_OutputSettings.Children.Add(btnOpenPhoto_Copy2);
+
+            btnOpenPhoto_Copy3 = new Button();
+            grid_OutputSettings.Children.Add(btnOpenPhoto_Copy3);
+
+            btnOpenPhoto_Copy4 = new Button();
+            grid_OutputSettings.Children.Add(btnOpenPhoto_Copy4);
+
+            settingsPanel = new WrapPanel();
+            grid_OutputSettings.Children.Add(settingsPanel);
+
+            stackOutput = new StackPanel();
+            settingsPanel.Children.Add(stackOutput);
+
+            comboOutput = new ComboBox();
+            comboOutput.SelectionChanged += comboOutput_SelectionChanged;
+            stackOutput.Children.Add(comboOutput);
+
+            stackFormat = new StackPanel();
+            settingsPanel.Children.Add(stackFormat);
+
+            comboFormat = new ComboBox();
+            comboFormat.SelectionChanged += comboFormat_SelectionChanged;
+            stackFormat.Children.Add(comboFormat);
+
+            stackJpegQuality = new StackPanel();
+            settingsPanel.Children.Add(stackJpegQuality);
+
+            jpegQualitySlider = new Slider();
+            stackJpegQuality.Children.Add(jpegQualitySlider);
+
+            stackDisplaySize = new StackPanel { Orientation = Orientation.Horizontal };
+            settingsPanel.Children.Add(stackDisplaySize);
+
+            comboSize = new ComboBox();
+            comboSize.SelectionChanged += comboSize_SelectionChanged;
+            stackDisplaySize.Children.Add(comboSize);
+
+            btnAddResolution = new Button();
+            btnAddResolution.Click += btnAddResolution_Click;
+            stackDisplaySize.Children.Add(btnAddResolution);
+
+            btnDelResolution = new Button();
+            btnDelResolution.Click += btnDelResolution_Click;
+            stackDisplaySize.Children.Add(btnDelResolution);
+
+            stackScaling = new StackPanel();
+            settingsPanel.Children.Add(stackScaling);
+
+            comboScaling = new ComboBox();
+            comboScaling.SelectionChanged += comboScaling_SelectionChanged;
+            stackScaling.Children.Add(comboScaling);
+
+            checkChangeDisplaysize = new CheckBox();
+            checkChangeDisplaysize.Checked += checkChangeDisplaysize_Checked;
+            checkChangeDisplaysize.Unchecked += checkChangeDisplaysize_Unchecked;
+            settingsPanel.Children.Add(checkChangeDisplaysize);
+
+            stackFitImage = new StackPanel();
+            settingsPanel.Children.Add(stackFitImage);
+
+            radioBlackBorder = new RadioButton();
+            stackFitImage.Children.Add(radioBlackBorder);
+
+            radioCutBorder = new RadioButton();
+            stackFitImage.Children.Add(radioCutBorder);
+
+            radioStretchBorder = new RadioButton();
+            stackFitImage.Children.Add(radioStretchBorder);
+
+            checkEnhance = new CheckBox();
+            checkEnhance.Checked += checkEnhance_Checked;
+            checkEnhance.Unchecked += checkEnhance_Unchecked;
+            settingsPanel.Children.Add(checkEnhance);
+
+            stackEnhance = new StackPanel();
+            settingsPanel.Children.Add(stackEnhance);
+
+            checkAutoOptimize = new CheckBox();
+            checkAutoOptimize.Checked += checkAutoOptimize_Checked;
+            checkAutoOptimize.Unchecked += checkAutoOptimize_Unchecked;
+            stackEnhance.Children.Add(checkAutoOptimize);
+
+            rectHideOptimize = new Rectangle();
+            stackEnhance.Children.Add(rectHideOptimize);
+
+            txtTabOptimize = new TextBlock();
+            settingsPanel.Children.Add(txtTabOptimize);
+
+            btnStartPhotoConvert = new Button();
+            btnStartPhotoConvert.Click += btnStartPhotoConvert_Click;
+            settingsPanel.Children.Add(btnStartPhotoConvert);
+
+            btnTargetPath = new Button();
+            btnTargetPath.Click += btnTargetPath_Click;
+            settingsPanel.Children.Add(btnTargetPath);
+
+            TextboxConvertPath = new TextBlock();
+            settingsPanel.Children.Add(TextboxConvertPath);
+
+            rect_DisableGui = new Rectangle();
+            LayoutRoot.Children.Add(rect_DisableGui);
+
+            // 変換状況
+            gridConvert = new Grid();
+            border_Convert = new Border { Child = gridConvert };
+            LayoutRoot.Children.Add(border_Convert);
+
+            txtInfoFile = new TextBlock();
+            gridConvert.Children.Add(txtInfoFile);
+
+            txtInfoOutput = new TextBlock();
+            gridConvert.Children.Add(txtInfoOutput);
+
+            txtInfoFormat = new TextBlock();
+            gridConvert.Children.Add(txtInfoFormat);
+
+            txtInfoResolution = new TextBlock();
+            gridConvert.Children.Add(txtInfoResolution);
+
+            txtInfoQuality = new TextBlock();
+            gridConvert.Children.Add(txtInfoQuality);
+
+            progConvertCurrent = new ProgressBar();
+            gridConvert.Children.Add(progConvertCurrent);
+
+            progConvertAll = new ProgressBar();
+            gridConvert.Children.Add(progConvertAll);
+
+            txtConvertAll = new TextBlock();
+            gridConvert.Children.Add(txtConvertAll);
+
+            txtConvertStatus = new TextBlock();
+            gridConvert.Children.Add(txtConvertStatus);
+
+            btnOpenOutputPath = new Button();
+            btnOpenOutputPath.Click += btnOpenOutputPath_Click;
+            gridConvert.Children.Add(btnOpenOutputPath);
+
+            btnCancelConvert = new Button();
+            btnCancelConvert.Click += btnCancelConvert_Click;
+            gridConvert.Children.Add(btnCancelConvert);
+
+            btnConvertDone = new Button();
+            btnConvertDone.Click += btnConvertDone_Click;
+            gridConvert.Children.Add(btnConvertDone);
+
+            checkBoxShutdown = new CheckBox();
+            gridConvert.Children.Add(checkBoxShutdown);
+
+            // 手動補正
+            stackManuelEnhance = new StackPanel();
+            settingsPanel.Children.Add(stackManuelEnhance);
+
+            qualitySlider = new Slider();
+            qualitySlider.PreviewMouseLeftButtonUp += qualitySlider_PreviewMouseLeftButtonUp;
+            qualitySlider.ValueChanged += qualitySlider_ValueChanged;
+            qualitySlider.KeyUp += qualitySlider_KeyUp;
+            stackManuelEnhance.Children.Add(qualitySlider);
+
+            checkAutoColor = new CheckBox();
+            checkAutoColor.Checked += checkAutoColor_Checked;
+            checkAutoColor.Unchecked += checkAutoColor_Unchecked;
+            stackManuelEnhance.Children.Add(checkAutoColor);
+        }
+
+        /// <summary>
+        /// stackProfiles must already exist, because the button is appended to it here. The
+        /// returned button shows the TextBlock passed back through text, so a profile's label is
+        /// changed through that TextBlock.
+        /// </summary>
+        private Button CreateProfileButton(out TextBlock text, RoutedEventHandler click)
+        {
+            text = new TextBlock();
+            var button = new Button { Content = text };
+            button.Click += click;
+            stackProfiles.Children.Add(button);
+            return button;
+        }
+
+        /// <summary>
+        /// Returns a new menu on every call, so each list owns separate MenuItem instances. Both
+        /// menus still route to the same click handlers.
+        /// </summary>
+        private ContextMenu CreatePhotoContextMenu()
+        {
+            var menu = new ContextMenu();
+            menu.Items.Add(CreateMenuItem("Photo information", menuPhotoInformation_Click));
+            menu.Items.Add(CreateMenuItem("Open folder", menuOpenPath_Click));
+            menu.Items.Add(CreateMenuItem("Check", menuCheckItem_Click));
+            menu.Items.Add(CreateMenuItem("Uncheck", menuUncheckItem_Click));
+            menu.Items.Add(CreateMenuItem("Check all", menuCheckAll_Click));
+            menu.Items.Add(CreateMenuItem("Uncheck all", menuUncheckAll_Click));
+            menu.Items.Add(CreateMenuItem("Delete", menuDeleteItem_Click));
+            menu.Items.Add(CreateMenuItem("Delete all", menuDeleteAll_Click));
+            return menu;
+        }
+
+        /// <summary>
+        /// Attaches the handler before returning, so the caller only has to add the item to a menu.
+        /// </summary>
+        private static MenuItem CreateMenuItem(string header, RoutedEventHandler click)
+        {
+            var item = new MenuItem { Header = header };
+            item.Click += click;
+            return item;
+        }
+        #endregion
+    }
+}
