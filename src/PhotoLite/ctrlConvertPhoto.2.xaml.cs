@@ -9,7 +9,7 @@ using System.Windows.Input;
 using LibPPImageProcessor;
 using EMRegSysLib;
 
-using PhotoLite.PhotoFileListData;
+using PhotoFileListData;
 
 namespace PhotoLite
 {
@@ -533,12 +533,11 @@ namespace PhotoLite
                 ((ObservableCollection<PhotoFileListItem>)(listViewPhoto.ItemsSource))[nCurSel];
             int nNewAngle = objFileItem.Angle;
 
-            // The angle moves in 90 degree steps and wraps: 270+90 gives 360, which is stored as
-            // 0. A value that starts on a multiple of 90 stays within 0..270.
-            nNewAngle += 90;
-            if (nNewAngle >= 360)
+            // Example: 0-90 gives -90, which is stored as 360-90 = 270.
+            nNewAngle -= 90;
+            if (nNewAngle < 0)
             {
-                nNewAngle = 0;
+                nNewAngle = 360 + nNewAngle;
             }
             
             // The angle is saved before the busy check, so a click during a running render still
@@ -593,11 +592,12 @@ namespace PhotoLite
                 ((ObservableCollection<PhotoFileListItem>)(listViewPhoto.ItemsSource))[nCurSel];
             int nNewAngle = objFileItem.Angle;
             
-            // Example: 0-90 gives -90, which is stored as 360-90 = 270.
-            nNewAngle -= 90;
-            if (nNewAngle < 0)
+            // The angle moves in 90 degree steps and wraps: 270+90 gives 360, which is stored as
+            // 0. A value that starts on a multiple of 90 stays within 0..270.
+            nNewAngle += 90;
+            if (nNewAngle >= 360)
             {
-                nNewAngle = 360 + nNewAngle;
+                nNewAngle = 0;
             }
 
             objFileItem.Angle = nNewAngle;

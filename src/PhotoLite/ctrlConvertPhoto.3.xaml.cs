@@ -16,6 +16,7 @@ using System.ComponentModel;
 
 using System.IO;
 using System.Diagnostics;
+using PhotoLite.Metadata;
 
 namespace PhotoLite
 {
@@ -24,8 +25,6 @@ namespace PhotoLite
     /// </summary>
     public partial class ctrlConvertPhoto : UserControl
     {
-        internal System.Windows.Controls.CheckBox checkEnhanceSingle;
-
         #region Civility
 
         /// <summary>
@@ -230,6 +229,9 @@ namespace PhotoLite
 
             ThumbContainer.ThumbView tv = new ThumbContainer.ThumbView(inputItem);
             imgViewPhoto.Items.Add(tv);
+            // A file that cannot be decoded gets the no_preview placeholder.
+            tv.LoadThumb();
+            tv.SetThumb();
 
             CountItems();
         }

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.IO;
 using System.ComponentModel;
 using System.Windows.Input;
-using PhotoLite.ThumbContainer;
+using ThumbContainer;
 using System.Xml;
 using Microsoft.Win32;
 using System.Diagnostics;
@@ -34,9 +34,6 @@ namespace PhotoLite
             int nCurSelected = listViewPhoto.SelectedIndex;
 
             PhotoFileListData.PhotoFileListItem photoItem = (listViewPhoto.ItemsSource as System.Collections.ObjectModel.ObservableCollection<PhotoFileListData.PhotoFileListItem>)[nCurSelected];
-
-            // reset converting index
-            iCurConvertIndex = 0;
 
             if (photoItem == null) return;
 
@@ -630,7 +627,7 @@ namespace PhotoLite
             mainWindow.mainMenu_SaveFile.IsEnabled = true;
             mainWindow.mainMenu_BatchProcessing.IsEnabled = true;
 
-            this.Visibility = Visibility.Hidden;
+            mainWindow.MakeVisible(this);
         }
 
         private void btnOpenOutputPath_Click(object sender, RoutedEventArgs e)

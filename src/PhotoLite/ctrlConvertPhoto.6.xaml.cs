@@ -247,6 +247,9 @@ namespace PhotoLite
         public void InitializeComponent()
         {
             UserControl = this;
+            // The tree is built in code, so the names that FindName and the storyboards look up
+            // are registered here.
+            NameScope.SetNameScope(this, new NameScope());
 
             LayoutRoot = new Grid();
             this.Content = LayoutRoot;
@@ -268,6 +271,7 @@ namespace PhotoLite
 
             gridPreview = new Grid();
             gridPreview.SizeChanged += gridPreview_SizeChanged;
+            RegisterName("gridPreview", gridPreview);
             grid_PreviewAndList.Children.Add(gridPreview);
 
             grid_ViewSelection = new Grid();
@@ -456,6 +460,7 @@ namespace PhotoLite
             // ファイル一覧
             gridListview = new Grid();
             gridListview.SizeChanged += gridListview_SizeChanged;
+            RegisterName("gridListview", gridListview);
             grid_PreviewAndList.Children.Add(gridListview);
 
             txtTabList = new TextBlock();
@@ -489,6 +494,7 @@ namespace PhotoLite
             gridView.Columns.Add(lvCheckColumn);
 
             listViewPhoto = new ListView { View = gridView, AllowDrop = true, ContextMenu = CreatePhotoContextMenu() };
+            listViewPhoto.ItemsSource = new PhotoFileListData.PhotoFileList();
             listViewPhoto.Drop += listViewPhotoFiles_Drop;
             listViewPhoto.PreviewMouseLeftButtonUp += listViewPhoto_PreviewMouseLeftButtonUp;
             listViewPhoto.KeyDown += listViewPhoto_KeyDown;
@@ -699,6 +705,8 @@ namespace PhotoLite
             var button = new Button { Content = text };
             button.Click += click;
             stackProfiles.Children.Add(button);
+            RegisterName("btnProfile" + stackProfiles.Children.Count, button);
+            RegisterName("txtProfile" + stackProfiles.Children.Count, text);
             return button;
         }
 

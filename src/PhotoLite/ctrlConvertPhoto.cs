@@ -264,6 +264,9 @@ namespace PhotoLite
             // hide the batch processing menu
             mainWindow.mainMenu_BatchProcessing.Visibility = Visibility.Collapsed;
 
+            // load the output profiles
+            this.LoadProfiles();
+
             // load previous settings
             this.LoadSettings();
         }

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Color = System.Drawing.Color;
 using MessageBox = System.Windows.MessageBox;
-using PPImageProcessorLib;
+using LibPPImageProcessor;
 using System.Xml;
 
 namespace PhotoLite

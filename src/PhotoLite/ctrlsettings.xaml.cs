@@ -79,7 +79,7 @@ namespace PhotoLite
 
                 try
                 {
-                    mainWindow.ucConvertPhoto.TextboxConvertPath.Text = (string)rkey.GetValue("Path");
+                    mainWindow.ucConvertPhoto.TextboxConvertPath.Text = (string)rkey.GetValue("Path", mainWindow.ucConvertPhoto.TextboxConvertPath.Text);
                 }
                 catch
                 {

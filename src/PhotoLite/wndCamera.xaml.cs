@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using System.Xml;
-using CapDev;
+using CaptureDevice = WebCamera.Device;
 
 namespace PhotoLite
 {

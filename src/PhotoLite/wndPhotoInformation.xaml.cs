@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.Windows.Media.Imaging;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using ImageMizerCore;
 using PhotoFileListData;
 
 namespace PhotoLite
@@ -42,6 +41,7 @@ namespace PhotoLite
                 txtInfoCaptureDate.Text = pitem.FileCaptureDate;
                 txtInfoLastModified.Text = pitem.FileDateLastChanged;
                 txtInfoCamera.Text = pitem.FileCamera;
+                txtInfoSoftware.Text = pitem.FileSoftware;
                 txtInfoLatitude.Text = pitem.FileGpsLatitude;
                 txtInfoLongitude.Text = pitem.FileGpsLongitude;
                 // btnOpenFolder_Click derives the folder from this text, so it must hold the full

@@ -52,6 +52,7 @@ namespace ThumbContainer
 
                 this.MovieLabel.Text = PhotoItem.FileName;
                 curBitmapPath = PhotoItem.FileLink;
+                this.MovieCheck.IsChecked = PhotoItem.IsSelected;
                 // The item's PropertyChanged holds a reference to this view, so the view stays
                 // reachable as long as the item does.
                 curPhotoItem.PropertyChanged += new PropertyChangedEventHandler(ThumbView_PropertyChanged);

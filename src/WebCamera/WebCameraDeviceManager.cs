@@ -47,6 +47,7 @@ namespace WebCamera
                     Device device = new Device(s1.ToString(), (s2.ToString()));
                     device.Name = s1.ToString();
                     device.Version = s2.ToString();
+                    device.Index = i;
                     this.devices.Add(device);
                 }
             }
