@@ -623,6 +623,7 @@ namespace PhotoLite
             border_Convert.Visibility = Visibility.Hidden;
             // re-enable Gui
             rect_DisableGui.Visibility = Visibility.Hidden;
+            stackProfiles.Visibility = Visibility.Visible;
             mainWindow.mainMenu_OpenFile.IsEnabled = true;
             mainWindow.mainMenu_SaveFile.IsEnabled = true;
             mainWindow.mainMenu_BatchProcessing.IsEnabled = true;
@@ -640,6 +641,7 @@ namespace PhotoLite
             border_Convert.Visibility = Visibility.Hidden;
             // re-enable Gui
             rect_DisableGui.Visibility = Visibility.Hidden;
+            stackProfiles.Visibility = Visibility.Visible;
             mainWindow.mainMenu_OpenFile.IsEnabled = true;
             mainWindow.mainMenu_SaveFile.IsEnabled = true;
             mainWindow.mainMenu_BatchProcessing.IsEnabled = true;
