@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Runtime.InteropServices;
@@ -252,6 +253,7 @@ namespace PhotoLite
             NameScope.SetNameScope(this, new NameScope());
 
             LayoutRoot = new Grid();
+            AddRows(LayoutRoot, "Auto", "*", "Auto");
             this.Content = LayoutRoot;
 
             // プロファイル
@@ -267,32 +269,38 @@ namespace PhotoLite
 
             // プレビューとリスト
             grid_PreviewAndList = new Grid();
+            Grid.SetRow(grid_PreviewAndList, 1);
             LayoutRoot.Children.Add(grid_PreviewAndList);
 
+            // The view row spans both columns; the edit row below puts the edit buttons beside
+            // the single enhance controls.
             gridPreview = new Grid();
+            AddRows(gridPreview, "Auto", "*", "Auto");
+            AddColumns(gridPreview, "Auto", "*");
             gridPreview.SizeChanged += gridPreview_SizeChanged;
             RegisterName("gridPreview", gridPreview);
             grid_PreviewAndList.Children.Add(gridPreview);
 
             grid_ViewSelection = new Grid();
+            Grid.SetColumnSpan(grid_ViewSelection, 2);
             gridPreview.Children.Add(grid_ViewSelection);
 
             txtTabView = new TextBlock();
             grid_ViewSelection.Children.Add(txtTabView);
 
-            btnViewCompare = new Button();
+            btnViewCompare = new Button { Content = "Single" };
             btnViewCompare.Click += btnViewCompare_Click;
             grid_ViewSelection.Children.Add(btnViewCompare);
 
-            btnViewDual = new Button();
+            btnViewDual = new Button { Content = "Dual" };
             btnViewDual.Click += btnViewDual_Click;
             grid_ViewSelection.Children.Add(btnViewDual);
 
-            btnViewSplit = new Button();
+            btnViewSplit = new Button { Content = "Split" };
             btnViewSplit.Click += btnViewSplit_Click;
             grid_ViewSelection.Children.Add(btnViewSplit);
 
-            btnToggleCompare = new Button();
+            btnToggleCompare = new Button { Content = "Hold to compare" };
             btnToggleCompare.PreviewMouseLeftButtonDown += btnViewCompare_PreviewMouseLeftButtonDown;
             btnToggleCompare.PreviewMouseLeftButtonUp += btnViewCompare_PreviewMouseLeftButtonUp;
             grid_ViewSelection.Children.Add(btnToggleCompare);
@@ -300,15 +308,15 @@ namespace PhotoLite
             stackBtnZoom = new StackPanel { Orientation = Orientation.Horizontal };
             grid_ViewSelection.Children.Add(stackBtnZoom);
 
-            btnViewFitSize = new Button();
+            btnViewFitSize = new Button { Content = "Fit" };
             btnViewFitSize.Click += btnViewFitSize_Click;
             stackBtnZoom.Children.Add(btnViewFitSize);
 
-            btnViewFillSize = new Button();
+            btnViewFillSize = new Button { Content = "Fill" };
             btnViewFillSize.Click += btnViewFillSize_Click;
             stackBtnZoom.Children.Add(btnViewFillSize);
 
-            btnViewFullSize = new Button();
+            btnViewFullSize = new Button { Content = "Full" };
             btnViewFullSize.Click += btnViewFullSize_Click;
             stackBtnZoom.Children.Add(btnViewFullSize);
 
@@ -317,22 +325,29 @@ namespace PhotoLite
 
             txtTabViewSize = new TextBlock();
             stackZoom.Children.Add(txtTabViewSize);
+            PlaceInColumns(grid_ViewSelection, "Auto");
 
             // 単体表示
             gridCompareView = new Grid();
+            AddRows(gridCompareView, "Auto", "*");
+            Grid.SetRow(gridCompareView, 1);
+            Grid.SetColumnSpan(gridCompareView, 2);
             gridPreview.Children.Add(gridCompareView);
 
-            txtCompareOriginal = new TextBlock();
+            // The compare button switches the labels and the images; both start on the enhanced
+            // one.
+            txtCompareOriginal = new TextBlock { Text = "Original", Visibility = Visibility.Hidden };
             gridCompareView.Children.Add(txtCompareOriginal);
 
-            txtCompareEnhanced = new TextBlock();
+            txtCompareEnhanced = new TextBlock { Text = "Enhanced" };
             gridCompareView.Children.Add(txtCompareEnhanced);
 
-            imgSingleOriginal = new Image();
+            imgSingleOriginal = new Image { Visibility = Visibility.Hidden };
             imgSingleOriginal.MouseLeftButtonDown += imgSingleOriginal_MouseLeftButtonDown;
             imgSingleOriginal.MouseLeftButtonUp += imgSingleOriginal_MouseLeftButtonUp;
             imgSingleOriginal.MouseMove += imgSingleOriginal_MouseMove;
             scrollListOriginal = new ScrollViewer { Content = imgSingleOriginal };
+            Grid.SetRow(scrollListOriginal, 1);
             gridCompareView.Children.Add(scrollListOriginal);
 
             imageTransform = new TranslateTransform();
@@ -341,13 +356,18 @@ namespace PhotoLite
             imgSinglePreview.MouseLeftButtonUp += imgSinglePreview_MouseLeftButtonUp;
             imgSinglePreview.MouseMove += imgSinglePreview_MouseMove;
             scrollListPreview = new ScrollViewer { Content = imgSinglePreview };
+            Grid.SetRow(scrollListPreview, 1);
             gridCompareView.Children.Add(scrollListPreview);
 
             // 左右表示
             gridDualView = new Grid();
+            Grid.SetRow(gridDualView, 1);
+            Grid.SetColumnSpan(gridDualView, 2);
             gridPreview.Children.Add(gridDualView);
 
+            // Both halves keep a label row, so the two images line up.
             grid_Original = new Grid();
+            AddRows(grid_Original, "20", "*", "Auto");
             gridDualView.Children.Add(grid_Original);
 
             imgDualOriginal = new Image();
@@ -355,19 +375,23 @@ namespace PhotoLite
             imgDualOriginal.MouseLeftButtonUp += imgDualOriginal_MouseLeftButtonUp;
             imgDualOriginal.MouseMove += imgDualOriginal_MouseMove;
             scrollDualOriginal = new ScrollViewer { Content = imgDualOriginal };
+            Grid.SetRow(scrollDualOriginal, 1);
             grid_Original.Children.Add(scrollDualOriginal);
 
-            button_OpenFile = new Button();
+            button_OpenFile = new Button { Content = "Open photo" };
+            Grid.SetRow(button_OpenFile, 2);
             button_OpenFile.Click += btnOpenPhoto_Click;
             grid_Original.Children.Add(button_OpenFile);
 
             grid_Preview = new Grid();
+            AddRows(grid_Preview, "20", "*", "Auto");
             gridDualView.Children.Add(grid_Preview);
+            PlaceInColumns(gridDualView, "*");
 
-            txt_PreviewRight = new TextBlock();
+            txt_PreviewRight = new TextBlock { Text = "Enhanced" };
             grid_Preview.Children.Add(txt_PreviewRight);
 
-            txt_OriginalRight = new TextBlock();
+            txt_OriginalRight = new TextBlock { Text = "Original", Visibility = Visibility.Hidden };
             grid_Preview.Children.Add(txt_OriginalRight);
 
             grid_PreviewImgContainer = new Grid();
@@ -376,6 +400,7 @@ namespace PhotoLite
             grid_PreviewImgContainer.PreviewMouseRightButtonDown += grid_PreviewImgContainer_MouseLeftButtonDown;
             grid_PreviewImgContainer.MouseRightButtonUp += grid_PreviewImgContainer_MouseLeftButtonUp;
             scrollDualPreview = new ScrollViewer { Content = grid_PreviewImgContainer };
+            Grid.SetRow(scrollDualPreview, 1);
             grid_Preview.Children.Add(scrollDualPreview);
 
             imgDualPreview = new Image();
@@ -384,15 +409,18 @@ namespace PhotoLite
             imgDualPreview.MouseMove += imgDualPreview_MouseMove;
             grid_PreviewImgContainer.Children.Add(imgDualPreview);
 
-            imgDualOriginal_Copy = new Image();
+            imgDualOriginal_Copy = new Image { Visibility = Visibility.Hidden };
             grid_PreviewImgContainer.Children.Add(imgDualOriginal_Copy);
 
-            button_SaveFile = new Button();
+            button_SaveFile = new Button { Content = "Save photo" };
+            Grid.SetRow(button_SaveFile, 2);
             button_SaveFile.Click += btnStartCurrentPhotoConvert_Click;
             grid_Preview.Children.Add(button_SaveFile);
 
             // 分割表示
             gridSplitView = new Grid();
+            Grid.SetRow(gridSplitView, 1);
+            Grid.SetColumnSpan(gridSplitView, 2);
             gridPreview.Children.Add(gridSplitView);
 
             imgSplitOriginal = new Image();
@@ -408,88 +436,107 @@ namespace PhotoLite
             imgSplitPreview.MouseMove += imgSplitPreview_MouseMove;
             scrollSplitPreview = new ScrollViewer { Content = imgSplitPreview };
             gridSplitView.Children.Add(scrollSplitPreview);
+            PlaceInRows(gridSplitView, "*");
 
             // 編集
-            gridWorking = new Grid();
+            // gridWorking covers the views while a preview is computed.
+            gridWorking = new Grid { Visibility = Visibility.Hidden, Background = new SolidColorBrush(Color.FromArgb(64, 0, 0, 0)) };
+            Grid.SetRow(gridWorking, 1);
+            Grid.SetColumnSpan(gridWorking, 2);
             gridPreview.Children.Add(gridWorking);
 
             stackEdit = new StackPanel { Orientation = Orientation.Horizontal };
-            gridWorking.Children.Add(stackEdit);
+            Grid.SetRow(stackEdit, 2);
+            gridPreview.Children.Add(stackEdit);
 
-            btnEditRotateLeft = new Button();
+            btnEditRotateLeft = new Button { Content = "Rotate left" };
             btnEditRotateLeft.Click += btnEditRotateLeft_Click;
             stackEdit.Children.Add(btnEditRotateLeft);
 
-            btnEditRotateRight = new Button();
+            btnEditRotateRight = new Button { Content = "Rotate right" };
             btnEditRotateRight.Click += btnEditRotateRight_Click;
             stackEdit.Children.Add(btnEditRotateRight);
 
-            btnEditUseForAll = new Button();
+            btnEditUseForAll = new Button { Content = "Use for all" };
             btnEditUseForAll.Click += btnEditUseForAll_Click;
             stackEdit.Children.Add(btnEditUseForAll);
 
-            btnEditBack = new Button();
+            btnEditBack = new Button { Content = "Back" };
             btnEditBack.Click += btnEditBack_Click;
             stackEdit.Children.Add(btnEditBack);
 
-            btnEditNext = new Button();
+            btnEditNext = new Button { Content = "Next" };
             btnEditNext.Click += btnEditNext_Click;
             stackEdit.Children.Add(btnEditNext);
 
             stackSingleEnhance = new Grid();
-            gridWorking.Children.Add(stackSingleEnhance);
+            AddColumns(stackSingleEnhance, "Auto", "*");
+            Grid.SetRow(stackSingleEnhance, 2);
+            Grid.SetColumn(stackSingleEnhance, 1);
+            gridPreview.Children.Add(stackSingleEnhance);
 
-            checkEnhanceSingle = new CheckBox();
+            checkEnhanceSingle = new CheckBox { Content = "Enhance this photo" };
             checkEnhanceSingle.Checked += checkEnhanceSingle_Checked;
             checkEnhanceSingle.Unchecked += checkEnhanceSingle_Unchecked;
             stackSingleEnhance.Children.Add(checkEnhanceSingle);
 
-            stackEnhanceSingle = new DockPanel();
+            // Shown only while checkEnhanceSingle is checked.
+            stackEnhanceSingle = new DockPanel { Visibility = Visibility.Hidden };
+            Grid.SetColumn(stackEnhanceSingle, 1);
             stackSingleEnhance.Children.Add(stackEnhanceSingle);
 
-            checkAutoColorSingle = new CheckBox();
+            checkAutoColorSingle = new CheckBox { Content = "Auto colour" };
             checkAutoColorSingle.Checked += checkAutoColorSingle_Checked;
             checkAutoColorSingle.Unchecked += checkAutoColorSingle_Unchecked;
             stackEnhanceSingle.Children.Add(checkAutoColorSingle);
 
-            qualitySliderSingle = new Slider();
+            qualitySliderSingle = new Slider { Minimum = 0, Maximum = 100, Value = 50 };
             qualitySliderSingle.ValueChanged += qualitySliderSingle_ValueChanged;
             qualitySliderSingle.PreviewMouseLeftButtonUp += qualitySliderSingle_PreviewMouseLeftButtonUp;
             stackEnhanceSingle.Children.Add(qualitySliderSingle);
 
             // ファイル一覧
             gridListview = new Grid();
+            AddRows(gridListview, "Auto", "*", "Auto");
             gridListview.SizeChanged += gridListview_SizeChanged;
             RegisterName("gridListview", gridListview);
             grid_PreviewAndList.Children.Add(gridListview);
+            PlaceInColumns(grid_PreviewAndList, "*");
 
             txtTabList = new TextBlock();
             gridListview.Children.Add(txtTabList);
 
-            btnOpenPhoto = new Button();
+            btnOpenPhoto = new Button { Content = "Open photo" };
             btnOpenPhoto.Click += btnOpenPhoto_Click;
             gridListview.Children.Add(btnOpenPhoto);
 
-            btnOpenCamera = new Button();
+            btnOpenCamera = new Button { Content = "Camera" };
             btnOpenCamera.Click += btnOpenCamera_Click;
             gridListview.Children.Add(btnOpenCamera);
 
-            btnOpenFolder = new Button();
+            btnOpenFolder = new Button { Content = "Open folder" };
             btnOpenFolder.Click += btnOpenFolder_Click;
             gridListview.Children.Add(btnOpenFolder);
 
-            checkSubFolder = new CheckBox();
+            checkSubFolder = new CheckBox { Content = "Include subfolders" };
             gridListview.Children.Add(checkSubFolder);
 
-            btnShowListView = new Button();
+            btnShowListView = new Button { Content = "Details" };
             btnShowListView.Click += btnShowListView_Click;
             gridListview.Children.Add(btnShowListView);
 
-            btnShowImageView = new Button();
+            btnShowImageView = new Button { Content = "Thumbnails" };
             btnShowImageView.Click += btnShowImageView_Click;
             gridListview.Children.Add(btnShowImageView);
+            // The title takes the room left beside the buttons of the top row.
+            PlaceInColumns(gridListview, "Auto");
+            gridListview.ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Star);
 
-            lvCheckColumn = new GridViewColumn();
+            // Each row shows the photo's check box, bound to IsSelected, labelled with its name.
+            var checkFactory = new FrameworkElementFactory(typeof(CheckBox));
+            checkFactory.SetBinding(CheckBox.IsCheckedProperty, new Binding("IsSelected"));
+            checkFactory.SetBinding(CheckBox.ContentProperty, new Binding("FileName"));
+            lvCheckColumn = new GridViewColumn { Header = "Photo", CellTemplate = new DataTemplate { VisualTree = checkFactory } };
             var gridView = new GridView();
             gridView.Columns.Add(lvCheckColumn);
 
@@ -499,6 +546,8 @@ namespace PhotoLite
             listViewPhoto.PreviewMouseLeftButtonUp += listViewPhoto_PreviewMouseLeftButtonUp;
             listViewPhoto.KeyDown += listViewPhoto_KeyDown;
             listViewPhoto.SelectionChanged += listViewPhoto_SelectionChanged;
+            Grid.SetRow(listViewPhoto, 1);
+            Grid.SetColumnSpan(listViewPhoto, 7);
             gridListview.Children.Add(listViewPhoto);
 
             imgViewPhoto = new ListBox { AllowDrop = true, ContextMenu = CreatePhotoContextMenu() };
@@ -506,13 +555,17 @@ namespace PhotoLite
             imgViewPhoto.PreviewMouseLeftButtonUp += imgViewPhoto_PreviewMouseLeftButtonUp;
             imgViewPhoto.Drop += imgViewPhoto_Drop;
             imgViewPhoto.SelectionChanged += imgViewPhoto_SelectionChanged;
+            Grid.SetRow(imgViewPhoto, 1);
+            Grid.SetColumnSpan(imgViewPhoto, 7);
             gridListview.Children.Add(imgViewPhoto);
 
             txtTabImageCount = new TextBlock();
+            Grid.SetRow(txtTabImageCount, 2);
             gridListview.Children.Add(txtTabImageCount);
 
             // 出力設定
             grid_OutputSettings = new Grid();
+            Grid.SetRow(grid_OutputSettings, 2);
             LayoutRoot.Children.Add(grid_OutputSettings);
 
             txtTabOutput = new TextBlock();
@@ -521,67 +574,68 @@ namespace PhotoLite
             txtTabOutputSize = new TextBlock();
             grid_OutputSettings.Children.Add(txtTabOutputSize);
 
-            btnOpenPhoto_Copy = new Button();
+            btnOpenPhoto_Copy = new Button { Visibility = Visibility.Collapsed };
             grid_OutputSettings.Children.Add(btnOpenPhoto_Copy);
 
-            btnOpenPhoto_Copy1 = new Button();
+            btnOpenPhoto_Copy1 = new Button { Visibility = Visibility.Collapsed };
             grid_OutputSettings.Children.Add(btnOpenPhoto_Copy1);
 
-            btnOpenPhoto_Copy2 = new Button();
+            btnOpenPhoto_Copy2 = new Button { Visibility = Visibility.Collapsed };
             grid_OutputSettings.Children.Add(btnOpenPhoto_Copy2);
 
-            btnOpenPhoto_Copy3 = new Button();
+            btnOpenPhoto_Copy3 = new Button { Visibility = Visibility.Collapsed };
             grid_OutputSettings.Children.Add(btnOpenPhoto_Copy3);
 
-            btnOpenPhoto_Copy4 = new Button();
+            btnOpenPhoto_Copy4 = new Button { Visibility = Visibility.Collapsed };
             grid_OutputSettings.Children.Add(btnOpenPhoto_Copy4);
 
             settingsPanel = new WrapPanel();
             grid_OutputSettings.Children.Add(settingsPanel);
+            PlaceInRows(grid_OutputSettings, "Auto");
 
             stackOutput = new StackPanel();
             settingsPanel.Children.Add(stackOutput);
 
-            comboOutput = new ComboBox();
+            comboOutput = new ComboBox { MinWidth = 120 };
             comboOutput.SelectionChanged += comboOutput_SelectionChanged;
             stackOutput.Children.Add(comboOutput);
 
             stackFormat = new StackPanel();
             settingsPanel.Children.Add(stackFormat);
 
-            comboFormat = new ComboBox();
+            comboFormat = new ComboBox { MinWidth = 120 };
             comboFormat.SelectionChanged += comboFormat_SelectionChanged;
             stackFormat.Children.Add(comboFormat);
 
             stackJpegQuality = new StackPanel();
             settingsPanel.Children.Add(stackJpegQuality);
 
-            jpegQualitySlider = new Slider();
+            jpegQualitySlider = new Slider { Width = 150 };
             stackJpegQuality.Children.Add(jpegQualitySlider);
 
             stackDisplaySize = new StackPanel { Orientation = Orientation.Horizontal };
             settingsPanel.Children.Add(stackDisplaySize);
 
-            comboSize = new ComboBox();
+            comboSize = new ComboBox { MinWidth = 120 };
             comboSize.SelectionChanged += comboSize_SelectionChanged;
             stackDisplaySize.Children.Add(comboSize);
 
-            btnAddResolution = new Button();
+            btnAddResolution = new Button { Content = "Add size" };
             btnAddResolution.Click += btnAddResolution_Click;
             stackDisplaySize.Children.Add(btnAddResolution);
 
-            btnDelResolution = new Button();
+            btnDelResolution = new Button { Content = "Delete size" };
             btnDelResolution.Click += btnDelResolution_Click;
             stackDisplaySize.Children.Add(btnDelResolution);
 
             stackScaling = new StackPanel();
             settingsPanel.Children.Add(stackScaling);
 
-            comboScaling = new ComboBox();
+            comboScaling = new ComboBox { MinWidth = 120 };
             comboScaling.SelectionChanged += comboScaling_SelectionChanged;
             stackScaling.Children.Add(comboScaling);
 
-            checkChangeDisplaysize = new CheckBox();
+            checkChangeDisplaysize = new CheckBox { Content = "Change size" };
             checkChangeDisplaysize.Checked += checkChangeDisplaysize_Checked;
             checkChangeDisplaysize.Unchecked += checkChangeDisplaysize_Unchecked;
             settingsPanel.Children.Add(checkChangeDisplaysize);
@@ -589,16 +643,16 @@ namespace PhotoLite
             stackFitImage = new StackPanel();
             settingsPanel.Children.Add(stackFitImage);
 
-            radioBlackBorder = new RadioButton();
+            radioBlackBorder = new RadioButton { Content = "Fit with borders" };
             stackFitImage.Children.Add(radioBlackBorder);
 
-            radioCutBorder = new RadioButton();
+            radioCutBorder = new RadioButton { Content = "Crop to fit" };
             stackFitImage.Children.Add(radioCutBorder);
 
-            radioStretchBorder = new RadioButton();
+            radioStretchBorder = new RadioButton { Content = "Stretch" };
             stackFitImage.Children.Add(radioStretchBorder);
 
-            checkEnhance = new CheckBox();
+            checkEnhance = new CheckBox { Content = "Enhance" };
             checkEnhance.Checked += checkEnhance_Checked;
             checkEnhance.Unchecked += checkEnhance_Unchecked;
             settingsPanel.Children.Add(checkEnhance);
@@ -606,7 +660,7 @@ namespace PhotoLite
             stackEnhance = new StackPanel();
             settingsPanel.Children.Add(stackEnhance);
 
-            checkAutoOptimize = new CheckBox();
+            checkAutoOptimize = new CheckBox { Content = "Auto optimize" };
             checkAutoOptimize.Checked += checkAutoOptimize_Checked;
             checkAutoOptimize.Unchecked += checkAutoOptimize_Unchecked;
             stackEnhance.Children.Add(checkAutoOptimize);
@@ -617,23 +671,27 @@ namespace PhotoLite
             txtTabOptimize = new TextBlock();
             settingsPanel.Children.Add(txtTabOptimize);
 
-            btnStartPhotoConvert = new Button();
+            btnStartPhotoConvert = new Button { Content = "Convert checked photos" };
             btnStartPhotoConvert.Click += btnStartPhotoConvert_Click;
             settingsPanel.Children.Add(btnStartPhotoConvert);
 
-            btnTargetPath = new Button();
+            btnTargetPath = new Button { Content = "Output folder..." };
             btnTargetPath.Click += btnTargetPath_Click;
             settingsPanel.Children.Add(btnTargetPath);
 
             TextboxConvertPath = new TextBlock();
             settingsPanel.Children.Add(TextboxConvertPath);
 
-            rect_DisableGui = new Rectangle();
+            // Shown with border_Convert while a conversion runs; its fill takes the clicks meant
+            // for the page beneath.
+            rect_DisableGui = new Rectangle { Visibility = Visibility.Hidden, Fill = new SolidColorBrush(Color.FromArgb(128, 0, 0, 0)) };
+            Grid.SetRowSpan(rect_DisableGui, 3);
             LayoutRoot.Children.Add(rect_DisableGui);
 
             // 変換状況
             gridConvert = new Grid();
-            border_Convert = new Border { Child = gridConvert };
+            border_Convert = new Border { Child = gridConvert, Visibility = Visibility.Hidden, Width = 400, Padding = new Thickness(10), Background = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetRowSpan(border_Convert, 3);
             LayoutRoot.Children.Add(border_Convert);
 
             txtInfoFile = new TextBlock();
@@ -651,10 +709,10 @@ namespace PhotoLite
             txtInfoQuality = new TextBlock();
             gridConvert.Children.Add(txtInfoQuality);
 
-            progConvertCurrent = new ProgressBar();
+            progConvertCurrent = new ProgressBar { Height = 16 };
             gridConvert.Children.Add(progConvertCurrent);
 
-            progConvertAll = new ProgressBar();
+            progConvertAll = new ProgressBar { Height = 16 };
             gridConvert.Children.Add(progConvertAll);
 
             txtConvertAll = new TextBlock();
@@ -663,32 +721,33 @@ namespace PhotoLite
             txtConvertStatus = new TextBlock();
             gridConvert.Children.Add(txtConvertStatus);
 
-            btnOpenOutputPath = new Button();
+            btnOpenOutputPath = new Button { Content = "Open output folder" };
             btnOpenOutputPath.Click += btnOpenOutputPath_Click;
             gridConvert.Children.Add(btnOpenOutputPath);
 
-            btnCancelConvert = new Button();
+            btnCancelConvert = new Button { Content = "Cancel" };
             btnCancelConvert.Click += btnCancelConvert_Click;
             gridConvert.Children.Add(btnCancelConvert);
 
-            btnConvertDone = new Button();
+            btnConvertDone = new Button { Content = "Done" };
             btnConvertDone.Click += btnConvertDone_Click;
             gridConvert.Children.Add(btnConvertDone);
 
-            checkBoxShutdown = new CheckBox();
+            checkBoxShutdown = new CheckBox { Content = "Shut down when done" };
             gridConvert.Children.Add(checkBoxShutdown);
+            PlaceInRows(gridConvert, "Auto");
 
             // 手動補正
             stackManuelEnhance = new StackPanel();
             settingsPanel.Children.Add(stackManuelEnhance);
 
-            qualitySlider = new Slider();
+            qualitySlider = new Slider { Minimum = 0, Maximum = 100, Value = 50, Width = 150 };
             qualitySlider.PreviewMouseLeftButtonUp += qualitySlider_PreviewMouseLeftButtonUp;
             qualitySlider.ValueChanged += qualitySlider_ValueChanged;
             qualitySlider.KeyUp += qualitySlider_KeyUp;
             stackManuelEnhance.Children.Add(qualitySlider);
 
-            checkAutoColor = new CheckBox();
+            checkAutoColor = new CheckBox { Content = "Auto colour" };
             checkAutoColor.Checked += checkAutoColor_Checked;
             checkAutoColor.Unchecked += checkAutoColor_Unchecked;
             stackManuelEnhance.Children.Add(checkAutoColor);
@@ -726,6 +785,49 @@ namespace PhotoLite
             menu.Items.Add(CreateMenuItem("Delete", menuDeleteItem_Click));
             menu.Items.Add(CreateMenuItem("Delete all", menuDeleteAll_Click));
             return menu;
+        }
+
+        /// <summary>
+        /// Sizes such as "Auto", "*" or "20" are read as in XAML.
+        /// </summary>
+        private static void AddRows(Grid grid, params string[] vsHeights)
+        {
+            foreach (string sHeight in vsHeights)
+            {
+                grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthConverter().ConvertFromInvariantString(sHeight) });
+            }
+        }
+
+        private static void AddColumns(Grid grid, params string[] vsWidths)
+        {
+            foreach (string sWidth in vsWidths)
+            {
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthConverter().ConvertFromInvariantString(sWidth) });
+            }
+        }
+
+        /// <summary>
+        /// Gives every child already added a row of its own, in the Add order.
+        /// </summary>
+        private static void PlaceInRows(Grid grid, string sHeight)
+        {
+            foreach (UIElement child in grid.Children)
+            {
+                AddRows(grid, sHeight);
+                Grid.SetRow(child, grid.RowDefinitions.Count - 1);
+            }
+        }
+
+        /// <summary>
+        /// Gives every child already added a column of its own, in the Add order.
+        /// </summary>
+        private static void PlaceInColumns(Grid grid, string sWidth)
+        {
+            foreach (UIElement child in grid.Children)
+            {
+                AddColumns(grid, sWidth);
+                Grid.SetColumn(child, grid.ColumnDefinitions.Count - 1);
+            }
         }
 
         /// <summary>
