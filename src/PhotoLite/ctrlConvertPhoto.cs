@@ -574,7 +574,20 @@ namespace PhotoLite
 
         private void comboOutput_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            // The chosen profile is loaded as LoadSettings does; -1 (a cleared combo) loads
+            // nothing.
+            if (this.comboOutput.SelectedIndex == 0) this.btnProfile1_Click(null, null);
+            if (this.comboOutput.SelectedIndex == 1) this.btnProfile2_Click(null, null);
+            if (this.comboOutput.SelectedIndex == 2) this.btnProfile3_Click(null, null);
+            if (this.comboOutput.SelectedIndex == 3) this.btnProfile4_Click(null, null);
+            if (this.comboOutput.SelectedIndex == 4) this.btnProfile5_Click(null, null);
+            if (this.comboOutput.SelectedIndex == 5) this.btnProfile6_Click(null, null);
+            // Profiles after the sixth have no button.
+            if (this.comboOutput.SelectedIndex > 5)
+            {
+                this.LoadPhotoProfile();
+                txtTabOutput.Text = (string)((ComboBoxItem)comboOutput.SelectedItem).Content;
+            }
         }
 
         private void comboFormat_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -16,7 +16,7 @@ namespace PhotoLite
     /// </summary>
     public partial class ctrlConvertPhoto : System.Windows.Controls.UserControl
     {
-        private void LoadProfiles()
+        public void LoadProfiles()
         {
             // All six buttons are hidden first so a reload with fewer profiles does not leave
             // stale buttons visible.

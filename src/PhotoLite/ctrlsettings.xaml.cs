@@ -196,6 +196,8 @@ namespace PhotoLite
                 string destFile = profilePath + profileTemplateFile.Name;
                 File.Copy(sourceFile, destFile, true);
             }
+            // the convert page loads its profiles again
+            mainWindow.ucConvertPhoto.LoadProfiles();
 
             // display messagebox.
 
