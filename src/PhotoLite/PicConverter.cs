@@ -14,9 +14,9 @@ using LibPPImageProcessor;
 namespace PhotoLite
 {
     /// <summary>
-    /// Converts one file per instance. The constructor reports the starting progress, convertFile
-    /// picks a free target name and starts the worker, and the dialog gets OnConvertStop at the end
-    /// whether or not a file was written.
+    /// Converts one file per instance. convertFile picks a free target name, reports the starting
+    /// progress with it and starts the worker, and the dialog gets OnConvertStop at the end whether
+    /// or not a file was written.
     /// </summary>
     class PicConverter
     {
@@ -177,8 +177,6 @@ namespace PhotoLite
             bgPicConverter = new BackgroundWorker();
             bgPicConverter.DoWork += new DoWorkEventHandler(bgPicConverter_DoWork);
             bgPicConverter.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgPicConverter_RunWorkerCompleted);
-            // Reported with the path as given, before convertFile may add a suffix or counter.
-            m_convertDialog.OnConvertProgress(m_nPseudoProgress, m_sTargetPath);
 
         }
 
@@ -215,8 +213,9 @@ namespace PhotoLite
                     pInfoNew = new FileInfo(sNewName);
                 }
             }
-            // The worker and the completion callback use this final name from here on.
+            // The worker, the completion callback and the dialog use this final name from here on.
             m_sTargetPath = sNewName;
+            m_convertDialog.OnConvertProgress(m_nPseudoProgress, m_sTargetPath);
             // Calling convertFile again while the worker is still busy throws
             // InvalidOperationException.
             bgPicConverter.RunWorkerAsync();
