@@ -545,15 +545,21 @@ namespace PhotoLite
             sCurImagePath = photoItem.FileLink;
             iCurAngle = photoItem.Angle;
 
+            // The thumbnail view follows; skipped while the delete-key handlers remove items.
+            if (!bListKeyDown)
+            {
+                imgViewPhoto.SelectedIndex = iItemIndex;
+            }
+
             mainWindow.EnableMenuItems(true);
 
             // Per-item enhancement settings are restored into the shared controls; setting
-            // checkAutoColorSingle.IsChecked fires its handlers, which write the value back to the
-            // same item.
+            // checkEnhanceSingle and checkAutoColorSingle fires their handlers, which write the
+            // slider value and the colour flag back to the same item, so the slider comes first.
             if (photoItem.IsSingleSelect)
             {
-                checkEnhanceSingle.IsChecked = true;
                 qualitySliderSingle.Value = photoItem.SingleEnhanceValue;
+                checkEnhanceSingle.IsChecked = true;
                 checkAutoColorSingle.IsChecked = photoItem.AutoColorSingle;
             }
             else
