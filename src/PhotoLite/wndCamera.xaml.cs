@@ -56,39 +56,48 @@ namespace PhotoLite
                     int index = cmbDevices.SelectedIndex;
                     if (index != -1)
                     {
-                        IntPtr hwnd = new WindowInteropHelper(this).Handle;
-                        bool attached = false;
+                        AttachSelectedDevice();
+                    }
+            }
+
+            /// <summary>
+            /// Attaches the selected device to this window, or says that no camera could be
+            /// connected.
+            /// </summary>
+            private void AttachSelectedDevice()
+            {
+                    IntPtr hwnd = new WindowInteropHelper(this).Handle;
+                    bool attached = false;
+                    try
+                    {
+                        // The preview is attached at 640x480, the size of pictureBox. An
+                        // exception from Attach counts as not attached.
+                        attached = (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && ((cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice).Attach(640, 480, hwnd);
+                    }
+                    catch 
+                    {
+                        attached = false;
+                    }
+                    if (attached == false)
+                    {
                         try
                         {
-                            // The preview is attached at 640x480, the size of pictureBox. An
-                            // exception from Attach counts as not attached.
-                            attached = (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && ((cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice).Attach(640, 480, hwnd);
+                            string sXmlFile = AppDomain.CurrentDomain.BaseDirectory;
+                            sXmlFile += "PhotoLite.xml";
+                            var xmlDoc = new XmlDocument();
+                            // External resources are not resolved while loading, so DTDs or
+                            // entities referenced by the file are not fetched.
+                            xmlDoc.XmlResolver = null;
+                            xmlDoc.Load(sXmlFile);
+                            XmlElement xmlRoot = xmlDoc.DocumentElement;
+                            // The text comes from the TXT_NO_CAMERA attribute in PhotoLite.xml
+                            // in the application folder. A missing file or attribute shows
+                            // nothing.
+                            XmlNode xmlMessage = xmlRoot.SelectSingleNode("/PhotoLite/Messages/@TXT_NO_CAMERA");
+                            var wnMsg = new wndMessage(xmlMessage.Value);
+                            wnMsg.ShowDialog();
                         }
-                        catch 
-                        {
-                            attached = false;
-                        }
-                        if (attached == false)
-                        {
-                            try
-                            {
-                                string sXmlFile = AppDomain.CurrentDomain.BaseDirectory;
-                                sXmlFile += "PhotoLite.xml";
-                                var xmlDoc = new XmlDocument();
-                                // External resources are not resolved while loading, so DTDs or
-                                // entities referenced by the file are not fetched.
-                                xmlDoc.XmlResolver = null;
-                                xmlDoc.Load(sXmlFile);
-                                XmlElement xmlRoot = xmlDoc.DocumentElement;
-                                // The text comes from the TXT_NO_CAMERA attribute in PhotoLite.xml
-                                // in the application folder. A missing file or attribute shows
-                                // nothing.
-                                XmlNode xmlMessage = xmlRoot.SelectSingleNode("/PhotoLite/Messages/@TXT_NO_CAMERA");
-                                var wnMsg = new wndMessage(xmlMessage.Value);
-                                wnMsg.ShowDialog();
-                            }
-                            catch { }
-                        }
+                        catch { }
                     }
             }
         #endregion
@@ -127,7 +136,15 @@ namespace PhotoLite
         #region All other Capture Dev stuff...
             private void cmbDevices_SelectionChanged(object sender, SelectionChangedEventArgs e)
             {
+                // The first selection, made by Window_Loaded, is attached there.
+                if (e.RemovedItems.Count == 0) return;
 
+                try
+                {
+                    ((e.RemovedItems[0] as ComboBoxItem).Tag as CaptureDevice).Detach();
+                }
+                catch { }
+                AttachSelectedDevice();
             }
 
             private void btnCamSettings_Click(object sender, RoutedEventArgs e)
