@@ -127,7 +127,7 @@ namespace PhotoFileListData
 		public string FileCaptureDate
 		{
 			get { return fileDatePhotoMade; }
-			set { fileDatePhotoMade = value; OnPropertyChanged("FileDate");}
+			set { fileDatePhotoMade = value; OnPropertyChanged("FileCaptureDate");}
 		}
 
 		public string FileDateLastChanged

@@ -129,6 +129,11 @@ namespace ThumbContainer
 
             private void bgImageLoader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
             {
+                // A file that the worker could not decode gets the no_preview image from LoadThumb.
+                if (e.Error != null)
+                {
+                    LoadThumb();
+                }
                 this.MovieThumb.Source = biCurPreview;
             }
 

@@ -35,6 +35,8 @@ namespace WebCamera
         {
             StringBuilder s1 = new StringBuilder(200);
             StringBuilder s2 = new StringBuilder(200);
+            // A refresh lists the installed drivers anew instead of adding them again.
+            this.devices.Clear();
 
             // Video for Windows numbers capture drivers 0 through 9; an index without an installed
             // driver returns false and is skipped.

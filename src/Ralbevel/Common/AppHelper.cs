@@ -211,9 +211,10 @@ namespace Ralbevel.Common
       // throws) and denied access.
       try
       {
-        // A null section reads straight from the per-user key. Otherwise the section below it is
-        // opened and created if missing.
-        using (var currentUserKey = section == null ? this.currentUserRegistryKey : this.currentUserRegistryKey.CreateSubKey(section))
+        // A null section reads straight from the per-user key, which stays open. Otherwise the
+        // section below it is opened, created if missing, and closed after the read.
+        var currentUserKey = section == null ? this.currentUserRegistryKey : this.currentUserRegistryKey.CreateSubKey(section);
+        using (section == null ? null : currentUserKey)
         {
           // The value is returned only when its stored kind matches. For example, a DWord stored
           // under a name read as String gives the default.
@@ -250,7 +251,8 @@ namespace Ralbevel.Common
       // Write failures are swallowed, so the caller cannot tell whether the value was stored.
       try
       {
-        using (var currentUserKey = section == null ? this.currentUserRegistryKey : this.currentUserRegistryKey.CreateSubKey(section))
+        var currentUserKey = section == null ? this.currentUserRegistryKey : this.currentUserRegistryKey.CreateSubKey(section);
+        using (section == null ? null : currentUserKey)
         {
           currentUserKey.SetValue(key, value, registryValueKind);
         }
@@ -389,13 +391,7 @@ namespace Ralbevel.Common
     /// </param>
     public void SetRegistyString(string section, string key, string value)
     {
-      var currentUserKey = this.currentUserRegistryKey;
-      // This overwrites only an existing String value in the per-user key. A missing value makes
-      // GetValueKind throw to the caller.
-      if (currentUserKey.GetValueKind(key) == RegistryValueKind.String)
-      {
-        currentUserKey.SetValue(key, value, RegistryValueKind.String);
-      }
+      this.SetRegistyValue(section, key, RegistryValueKind.String, value);
     }
 
     /// <summary>
@@ -415,17 +411,8 @@ namespace Ralbevel.Common
     /// </returns>
     public int GetRegistyInt(string section, string key, int defaultValue = 0)
     {
-      var currentUserKey = this.currentUserRegistryKey;
-      // Any stored kind other than DWord returns defaultValue. A missing value throws from
-      // GetValueKind.
-      if (currentUserKey.GetValueKind(key) == RegistryValueKind.DWord)
-      {
-        return (int)currentUserKey.GetValue(key, defaultValue);
-      }
-      else
-      {
-        return defaultValue;
-      }
+      // Any stored kind other than DWord, or a missing value, returns defaultValue.
+      return (int)this.GetRegistyValue(section, key, RegistryValueKind.DWord, defaultValue);
     }
 
     /// <summary>
@@ -442,12 +429,7 @@ namespace Ralbevel.Common
     /// </param>
     public void SetRegistyInt(string section, string key, int value)
     {
-      var currentUserKey = this.currentUserRegistryKey;
-      // Writes happen only when a DWord with this name already exists.
-      if (currentUserKey.GetValueKind(key) == RegistryValueKind.DWord)
-      {
-        currentUserKey.SetValue(key, value, RegistryValueKind.DWord);
-      }
+      this.SetRegistyValue(section, key, RegistryValueKind.DWord, value);
     }
 
     #endregion Windows Registry Eigenschaften
