@@ -224,8 +224,8 @@ namespace PhotoLite
 
         private void bgPicConverter_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Any failure while creating the COM objects ends the job with no file and no error
-            // shown; RunWorkerCompleted still runs.
+            // Any failure while creating the COM objects ends the job with no file and shows the
+            // message; RunWorkerCompleted still runs.
             HDX4ImageProcessorLoader pHDX4Loader = null;
             CPPImageProcessor pHDX4Image = null;
             IPPImageNaturalEnhancer pHDX4NaturalEnhancer = null;
@@ -258,8 +258,9 @@ namespace PhotoLite
                 pTempImageResult = pHDX4Loader.GetImage2(pHDX4Image);
                 pTempImageEffect = pHDX4Loader.GetImage2(pHDX4Image);
             }
-            catch
+            catch (Exception ex)
             {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return;
             }
 
@@ -349,15 +350,18 @@ namespace PhotoLite
                 }
 
 
-                // Output goes to pTempImageResult, which then becomes the working image; errors
-                // are rethrown to the outer catch, which ends the job silently.
+                // The inverted image becomes the working image and the former one takes the place
+                // of pTempImageResult, so the resize below reads and writes different images;
+                // errors are rethrown to the outer catch, which ends the job and shows the message.
                 if (m_bInvert == true)
                 {
                     try
                     {
                         HDX4ImageEffectClass pInvert = new HDX4ImageEffectClass();
                         pInvert.Process(EVPEffectType.VPL_IEFFECT_INVERT, pTempImage, pTempImageResult);
-                        pTempImage = pTempImageResult;
+                        IPPImage2 pInverted = pTempImageResult;
+                        pTempImageResult = pTempImage;
+                        pTempImage = pInverted;
                     }
                     catch (Exception)
                     {
@@ -431,8 +435,8 @@ namespace PhotoLite
                         }
                        catch (Exception ex)
                         {
-                            // Enhancement errors here are shown in a message box from the worker
-                            // thread, while the resize branch below ignores them.
+                            // Enhancement errors are shown in a message box from the worker
+                            // thread, here and in the resize branch below.
                             System.Windows.Forms.MessageBox.Show(ex.Message);
                         }
                     }
@@ -467,8 +471,10 @@ namespace PhotoLite
                             }
                             pTempImageResult.SaveToFile(m_sTargetPath, pPPImageFileFormat, dwJpegQuality);
                         }
-                        catch
-                        { }
+                        catch (Exception ex)
+                        {
+                            System.Windows.Forms.MessageBox.Show(ex.Message);
+                        }
                     }
                     else
                     {
@@ -480,11 +486,12 @@ namespace PhotoLite
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 
-                // Any failure in processing ends the job without output; because it is caught
-                // here, e.Error in RunWorkerCompleted is null.
+                // Any failure in processing ends the job without output and shows the message;
+                // because it is caught here, e.Error in RunWorkerCompleted is null.
+                System.Windows.Forms.MessageBox.Show(ex.Message);
                 return;
             }
         }

@@ -60,7 +60,7 @@ namespace PhotoLite
                     FileInfo oInfo = new FileInfo(sArg1);
                     if (oInfo.Exists)
                     {
-                        if (ucConvertPhoto.stdFileFilter.Contains(oInfo.Extension.ToLower()))
+                        if (oInfo.Extension.Length > 0 && ucConvertPhoto.stdFileFilter.Contains(oInfo.Extension.ToLower()))
                         {
                             cmdInputFile = sArg1;
                         }

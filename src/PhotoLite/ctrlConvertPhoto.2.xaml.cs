@@ -468,8 +468,8 @@ namespace PhotoLite
         {
             refPoint = Mouse.GetPosition(null);
 
-            hInitOffset = scrollSplitPreview.HorizontalOffset;
-            vInitOffset = scrollSplitPreview.VerticalOffset;
+            hInitOffset = scrollSplitOriginal.HorizontalOffset;
+            vInitOffset = scrollSplitOriginal.VerticalOffset;
 
             e.Handled = true;
         }

@@ -388,7 +388,7 @@ namespace PhotoLite
 
 
             // Stays null if GetFiles throws; with AllDirectories one unreadable subfolder fails
-            // the whole search, and nothing is added.
+            // the whole search, nothing is added and the error is shown.
             FileInfo[] fileInfos = null;
             if (bSearchSubFolders)
             {
@@ -396,8 +396,9 @@ namespace PhotoLite
                 {
                     fileInfos = di.GetFiles("*.*", SearchOption.AllDirectories);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    new wndMessage(ex.Message).ShowDialog();
                 }
             }
             else
@@ -419,8 +420,9 @@ namespace PhotoLite
             foreach (FileInfo fi in fileInfos)
             {
                 // Extension includes the dot, such as ".jpg". The test is a substring match on the
-                // filter string, so any extension whose text appears anywhere in it is accepted.
-                if (stdFileFilter.Contains(fi.Extension.ToLower()))
+                // filter string, so any extension whose text appears anywhere in it is accepted; a
+                // file without an extension is skipped.
+                if (fi.Extension.Length > 0 && stdFileFilter.Contains(fi.Extension.ToLower()))
                 {
                     PhotoFileListData.PhotoFileListItem photoItem = GetPhotoItem(fi.FullName);
                     AddItemToListViews(photoItem);
@@ -832,12 +834,14 @@ namespace PhotoLite
             {
                 try
                 {
-                    System.Drawing.Image imageSelected = System.Drawing.Image.FromFile(photoItem.FileLink);
-                    photoItem.FileResolution = imageSelected.Width.ToString() + " x " + imageSelected.Height.ToString();
-                    photoItem.nWidth = imageSelected.Width;
-                    photoItem.nHeight = imageSelected.Height;
+                    using (System.Drawing.Image imageSelected = System.Drawing.Image.FromFile(photoItem.FileLink))
+                    {
+                        photoItem.FileResolution = imageSelected.Width.ToString() + " x " + imageSelected.Height.ToString();
+                        photoItem.nWidth = imageSelected.Width;
+                        photoItem.nHeight = imageSelected.Height;
 
-                    ReadExifData(imageSelected.PropertyItems, photoItem);
+                        ReadExifData(imageSelected.PropertyItems, photoItem);
+                    }
                     photoItem.ExifLoaded = true;
                 }
                 catch

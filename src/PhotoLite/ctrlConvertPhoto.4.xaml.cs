@@ -362,13 +362,13 @@ namespace PhotoLite {
 				byte[] rawImage = ms.ToArray();
 
 
-				System.Windows.Media.PixelFormat pf = System.Windows.Media.PixelFormats.Bgr32;
+				System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
 				int width = w;
 				int height = h;
 
 				// Bgr32 has 32 bits per pixel, so width 1000 gives (32000 + 7) / 8 = 4000. Create
-				// expects rawImage rows of this length, which matches the rows written above when
-				// the source is 32 bit.
+				// expects rawImage rows of this length, which matches the rows written above; a
+				// 24 bit source takes Bgr24 and rows of 3000.
 				int rawStride = checked((width*pf.BitsPerPixel + 7)/8);
 				BitmapSource bitmapSource = BitmapSource.Create((int)width, (int)height, 96, 96, pf, null, rawImage, rawStride);
 
@@ -615,7 +615,7 @@ namespace PhotoLite {
 					}
 
 
-					System.Windows.Media.PixelFormat pf = System.Windows.Media.PixelFormats.Bgr32;
+					System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
 					int width = w;
 					int height = h;
 
@@ -720,7 +720,7 @@ namespace PhotoLite {
 					byte[] rawImage = ms.ToArray();
 
 
-					System.Windows.Media.PixelFormat pf = System.Windows.Media.PixelFormats.Bgr32;
+					System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
 					int width = w;
 					int height = h;
 
@@ -853,8 +853,7 @@ namespace PhotoLite {
 			} else {
 
 				// check if path is valid
-				DirectoryInfo _dirTemp = new DirectoryInfo(TextboxConvertPath.Text);
-				if(!_dirTemp.Exists) {
+				if(!Directory.Exists(TextboxConvertPath.Text)) {
 					
 					XmlNode _xNode = _xRoot.SelectSingleNode("/PhotoLite/Messages/@TXT_INVALID_PATH");
 					wndMessage _winMessage = new wndMessage(_xNode.Value);

@@ -157,9 +157,7 @@ namespace PhotoLite
                 return;
             }
 
-            DirectoryInfo dirinfo = new DirectoryInfo(TextboxConvertPath.Text);
-
-            if (!dirinfo.Exists)
+            if (!Directory.Exists(TextboxConvertPath.Text))
             {
                 XmlNode node = root.SelectSingleNode("/PhotoLite/Messages/@TXT_INVALID_PATH");
                 wndMessage msg = new wndMessage(node.Value);
@@ -584,9 +582,7 @@ namespace PhotoLite
             // if defined -> set path to output fb
             if (TextboxConvertPath.Text != null)
             {
-                DirectoryInfo dirinfo = new DirectoryInfo(TextboxConvertPath.Text);
-
-                if (dirinfo.Exists) fb.SelectedPath = TextboxConvertPath.Text;
+                if (Directory.Exists(TextboxConvertPath.Text)) fb.SelectedPath = TextboxConvertPath.Text;
             }
 
             System.Windows.Forms.DialogResult result = fb.ShowDialog();

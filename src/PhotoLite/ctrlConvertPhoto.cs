@@ -451,6 +451,7 @@ namespace PhotoLite
                 }
                 regkey.SetValue("Path", TextboxConvertPath.Text, RegistryValueKind.String);     // userdefined save path
             }
+            regkey.Close();
 
             // Try to read last file/folder path
             try
@@ -460,6 +461,7 @@ namespace PhotoLite
                 // regkey null so only that read is skipped.
                 regkey = Registry.CurrentUser.OpenSubKey(regtree);
                 this.sLastFileDir = (String)regkey.GetValue("LastFilePath");
+                regkey.Close();
             }
             catch
             {
@@ -471,6 +473,7 @@ namespace PhotoLite
             {
                 regkey = Registry.CurrentUser.OpenSubKey(regtree);
                 this.sLastFolderDir = (String)regkey.GetValue("LastFolderPath");
+                regkey.Close();
             }
             catch
             {
@@ -486,7 +489,7 @@ namespace PhotoLite
             string regtree = mainWindow.g_sAppRegKey + @"\" + "Photo";
             RegistryKey regkey;
 
-            // The key handle is never closed here.
+            // The key handle is closed after the last value.
             regkey = Registry.CurrentUser.CreateSubKey(regtree);
 
             regkey.SetValue("Output", this.comboOutput.SelectedIndex, RegistryValueKind.DWord);
@@ -565,6 +568,7 @@ namespace PhotoLite
             {
                 regkey.SetValue("LastFolderPath", sLastFolderDir, RegistryValueKind.String);
             }
+            regkey.Close();
         }
 
 
