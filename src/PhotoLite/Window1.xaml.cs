@@ -113,6 +113,8 @@ namespace PhotoLite
         {
             splashScreen oSplash = new splashScreen();
             oSplash.Show();
+            // The splash is drawn before the wait blocks this thread.
+            oSplash.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
             System.Threading.Thread.Sleep(2000);
             oSplash.Close();
         }
@@ -305,7 +307,7 @@ namespace PhotoLite
         private void mainMenu_SaveFile_Click(object sender, RoutedEventArgs e)
         {
             try { ucConvertPhoto.btnStartCurrentPhotoConvert_Click(null, null); }
-            catch { }
+            catch (Exception ex) { new wndMessage(ex.Message).ShowDialog(); }
         }
 
         private void mainMenu_OpenCamera_Click(object sender, RoutedEventArgs e)
@@ -387,6 +389,8 @@ namespace PhotoLite
         private void mainMenu_Update_Click(object sender, RoutedEventArgs e)
         {
             m_bManualUpdate = true;
+            // A check that is still running shows its result as this manual one.
+            if (bgUpdater != null && bgUpdater.IsBusy) return;
 
             // started background updater
             bgUpdater = new BackgroundWorker();
@@ -725,7 +729,11 @@ namespace PhotoLite
             Process oStartUpdate = new Process();
             oStartUpdate.StartInfo.FileName = sUpdateFilePath;
             try { oStartUpdate.Start(); }
-            catch { }
+            catch (Exception ex)
+            {
+                new wndMessage(ex.Message).ShowDialog();
+                return;
+            }
 
             this.Close();
         }

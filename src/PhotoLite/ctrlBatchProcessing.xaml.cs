@@ -200,6 +200,7 @@ namespace PhotoLite
 			// Settings key if it is missing.
 			RegistryKey subkObptions = Registry.CurrentUser.CreateSubKey ( sAppKey );
 			subkObptions.SetValue ( "UseSourceDirs", BoolToInt ( this.checkBox_UseSourceFolder.IsChecked.Value ), RegistryValueKind.DWord );
+			subkObptions.Close ( );
 
 			// Verweise auf alle gemeinsmam verwendete Steuerelementen
 			this.mainWindow.ucSettings.comboFormat.SelectedIndex = this.comboFormat.SelectedIndex;
@@ -237,6 +238,7 @@ namespace PhotoLite
 				// A missing key (null subk) or missing value throws and falls back to unchecked.
 				int iUseSourceDir = (int)subk.GetValue ( "UseSourceDirs" );
 				this.checkBox_UseSourceFolder.IsChecked = IntToBool ( iUseSourceDir );
+				subk.Close ( );
 			}
 			catch
 			{

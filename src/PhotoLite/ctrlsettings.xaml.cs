@@ -94,6 +94,8 @@ namespace PhotoLite
             }
             catch
             {
+                rkey.SetValue("Format", comboFormat.SelectedIndex, RegistryValueKind.DWord);
+                rkey.SetValue("Jpeg", jpegQualitySlider.Value, RegistryValueKind.DWord);
                 rkey.SetValue("AudioSignal", 0, RegistryValueKind.DWord);
                 rkey.SetValue("KeepDate", 0, RegistryValueKind.DWord);
                 rkey.SetValue("AddNumber", 1, RegistryValueKind.DWord);
@@ -103,6 +105,7 @@ namespace PhotoLite
                 rkey.SetValue("UseBlackBorder", 1, RegistryValueKind.DWord);
                 rkey.SetValue("UseWhiteBorder", 0, RegistryValueKind.DWord);
             }
+            rkey.Close();
         }
 
         public void CloseControl()
@@ -168,6 +171,7 @@ namespace PhotoLite
             else rkey.SetValue("UseBlackBorder", 0, RegistryValueKind.DWord);
             if (radioUseWhiteBorder.IsChecked == true) rkey.SetValue("UseWhiteBorder", 1, RegistryValueKind.DWord);
             else rkey.SetValue("UseWhiteBorder", 0, RegistryValueKind.DWord);
+            rkey.Close();
         }
 
         private void btnResetProfiles_Click(object sender, RoutedEventArgs e)

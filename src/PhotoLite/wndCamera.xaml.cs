@@ -191,8 +191,10 @@ namespace PhotoLite
                     var r = ((cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice);
                     if (r != null)
                     {
-                        System.Drawing.Image curCamImg = r.Capture();
-                        curCamImg.Save(sPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        using (System.Drawing.Image curCamImg = r.Capture())
+                        {
+                            curCamImg.Save(sPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        }
                         // Set only after Save succeeds. Any failure leaves it null.
                         mainWindow.sCameraFile = sPath;
                     }

@@ -182,9 +182,16 @@ namespace PhotoLite
 
         private void updateProductDownloadCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
+            downloadClient.Dispose();
             if (bCanceled) return;
 
             btnDownload.IsEnabled = true;
+            // A failed download shows its error and can be tried again.
+            if (e.Error != null)
+            {
+                txtUpdateInfo.Text = e.Error.Message;
+                return;
+            }
             DialogResult = true;
         }
 
