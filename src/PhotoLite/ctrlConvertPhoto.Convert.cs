@@ -648,7 +648,7 @@ namespace PhotoLite
 
         #endregion
 
-        #region --- TEST AREA ----------------------------------------
+        #region --- THUMBNAILS AND COMPARE ------------------------------
 
         private void LoadThumbnails()
         {

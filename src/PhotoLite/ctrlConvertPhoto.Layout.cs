@@ -90,14 +90,14 @@ namespace PhotoLite
         /// </summary>
         private enum ExifData
         {
-            GpsLatitude = (int)0x0002,  // 緯度
-            GpsLongitude = (int)0x0004,  // 経度
-            Software = (int)0x0131,  // ソフトウェア
-            DateTime = (int)0x0132,  // 更新日時
-            Camera = (int)0x0110,  // カメラ機種
+            GpsLatitude = (int)0x0002,  // latitude
+            GpsLongitude = (int)0x0004,  // longitude
+            Software = (int)0x0131,  // software
+            DateTime = (int)0x0132,  // date and time of change
+            Camera = (int)0x0110,  // camera model
         }
 
-        #region 画面レイアウト
+        #region Screen layout
         internal ctrlConvertPhoto UserControl;
         internal Grid LayoutRoot;
         internal StackPanel stackProfiles;
@@ -256,7 +256,7 @@ namespace PhotoLite
             AddRows(LayoutRoot, "Auto", "*", "Auto");
             this.Content = LayoutRoot;
 
-            // プロファイル
+            // Profiles
             stackProfiles = new StackPanel { Orientation = Orientation.Horizontal };
             LayoutRoot.Children.Add(stackProfiles);
 
@@ -267,7 +267,7 @@ namespace PhotoLite
             btnProfile5 = CreateProfileButton(out txtProfile5, btnProfile5_Click);
             btnProfile6 = CreateProfileButton(out txtProfile6, btnProfile6_Click);
 
-            // プレビューとリスト
+            // Preview and list
             grid_PreviewAndList = new Grid();
             Grid.SetRow(grid_PreviewAndList, 1);
             LayoutRoot.Children.Add(grid_PreviewAndList);
@@ -327,7 +327,7 @@ namespace PhotoLite
             stackZoom.Children.Add(txtTabViewSize);
             PlaceInColumns(grid_ViewSelection, "Auto");
 
-            // 単体表示
+            // Single view
             gridCompareView = new Grid();
             AddRows(gridCompareView, "Auto", "*");
             Grid.SetRow(gridCompareView, 1);
@@ -359,7 +359,7 @@ namespace PhotoLite
             Grid.SetRow(scrollListPreview, 1);
             gridCompareView.Children.Add(scrollListPreview);
 
-            // 左右表示
+            // Dual view
             gridDualView = new Grid();
             Grid.SetRow(gridDualView, 1);
             Grid.SetColumnSpan(gridDualView, 2);
@@ -417,7 +417,7 @@ namespace PhotoLite
             button_SaveFile.Click += btnStartCurrentPhotoConvert_Click;
             grid_Preview.Children.Add(button_SaveFile);
 
-            // 分割表示
+            // Split view
             gridSplitView = new Grid();
             Grid.SetRow(gridSplitView, 1);
             Grid.SetColumnSpan(gridSplitView, 2);
@@ -438,7 +438,7 @@ namespace PhotoLite
             gridSplitView.Children.Add(scrollSplitPreview);
             PlaceInRows(gridSplitView, "*");
 
-            // 編集
+            // Edit
             // gridWorking covers the views while a preview is computed.
             gridWorking = new Grid { Visibility = Visibility.Hidden, Background = new SolidColorBrush(Color.FromArgb(64, 0, 0, 0)) };
             Grid.SetRow(gridWorking, 1);
@@ -495,7 +495,7 @@ namespace PhotoLite
             qualitySliderSingle.PreviewMouseLeftButtonUp += qualitySliderSingle_PreviewMouseLeftButtonUp;
             stackEnhanceSingle.Children.Add(qualitySliderSingle);
 
-            // ファイル一覧
+            // File list
             gridListview = new Grid();
             AddRows(gridListview, "Auto", "*", "Auto");
             gridListview.SizeChanged += gridListview_SizeChanged;
@@ -563,7 +563,7 @@ namespace PhotoLite
             Grid.SetRow(txtTabImageCount, 2);
             gridListview.Children.Add(txtTabImageCount);
 
-            // 出力設定
+            // Output settings
             grid_OutputSettings = new Grid();
             Grid.SetRow(grid_OutputSettings, 2);
             LayoutRoot.Children.Add(grid_OutputSettings);
@@ -688,7 +688,7 @@ namespace PhotoLite
             Grid.SetRowSpan(rect_DisableGui, 3);
             LayoutRoot.Children.Add(rect_DisableGui);
 
-            // 変換状況
+            // Conversion progress
             gridConvert = new Grid();
             border_Convert = new Border { Child = gridConvert, Visibility = Visibility.Hidden, Width = 400, Padding = new Thickness(10), Background = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             Grid.SetRowSpan(border_Convert, 3);
@@ -737,7 +737,7 @@ namespace PhotoLite
             gridConvert.Children.Add(checkBoxShutdown);
             PlaceInRows(gridConvert, "Auto");
 
-            // 手動補正
+            // Manual enhancement
             stackManuelEnhance = new StackPanel();
             settingsPanel.Children.Add(stackManuelEnhance);
 

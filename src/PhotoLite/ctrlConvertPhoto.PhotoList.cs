@@ -25,7 +25,7 @@ namespace PhotoLite
     /// </summary>
     public partial class ctrlConvertPhoto : UserControl
     {
-        #region Civility
+        #region Single Auto Color
 
         /// <summary>
         /// The choice is stored on the selected item and in bAutoColorSingle before the busy check,

@@ -18,7 +18,7 @@ namespace PhotoLite
     /// </summary>
     public partial class ctrlConvertPhoto : UserControl
     {        
-        #region 分页事件处理函数
+        #region View event handlers
         public void btnViewCompare_Click(object sender, RoutedEventArgs e)
         {
             // The mode is stored first. The rest only moves the glow, switches the visible grid
@@ -260,7 +260,7 @@ namespace PhotoLite
         /// </summary>
         private void btnViewCompare_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            //浏览original
+            //show original
             imgSingleOriginal.Visibility = Visibility.Visible;
             imgSinglePreview.Visibility = Visibility.Hidden;
             txtCompareEnhanced.Visibility = Visibility.Hidden;
@@ -269,7 +269,7 @@ namespace PhotoLite
 
         private void btnViewCompare_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            //浏览preview
+            //show preview
             imgSinglePreview.Visibility = Visibility.Visible;
             imgSingleOriginal.Visibility = Visibility.Hidden;
             txtCompareEnhanced.Visibility = Visibility.Visible;
@@ -501,7 +501,7 @@ namespace PhotoLite
         }
         #endregion
 
-        #region 编辑行事件处理函数
+        #region Edit row event handlers
 
         public void btnEditRotateLeft_Click(object sender, RoutedEventArgs e)
         {
