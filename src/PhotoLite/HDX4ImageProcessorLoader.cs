@@ -362,7 +362,7 @@ namespace PhotoLite
             IPPImage objImage = null;
             try
             {
-                ((IPPImageProcessor)oImageProcessor).CreateImage(out objImage);
+                oImageProcessor.CreateImage(out objImage);
             }
             catch
             {
@@ -390,7 +390,7 @@ namespace PhotoLite
             {
                 return null;
             }
-            return (IPPImage)(objImage);
+            return objImage;
         }
     }
 }

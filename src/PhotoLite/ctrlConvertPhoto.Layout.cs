@@ -90,11 +90,11 @@ namespace PhotoLite
         /// </summary>
         private enum ExifData
         {
-            GpsLatitude = (int)0x0002,  // latitude
-            GpsLongitude = (int)0x0004,  // longitude
-            Software = (int)0x0131,  // software
-            DateTime = (int)0x0132,  // date and time of change
-            Camera = (int)0x0110,  // camera model
+            GpsLatitude = 0x0002,  // latitude
+            GpsLongitude = 0x0004,  // longitude
+            Software = 0x0131,  // software
+            DateTime = 0x0132,  // date and time of change
+            Camera = 0x0110,  // camera model
         }
 
         #region Screen layout

@@ -143,7 +143,7 @@ namespace PhotoLite
             {
                 switch (propertyItem.Id)
                 {
-                    case 306:
+                    case (int)ExifData.DateTime:
                         try
                         {
                             // Text of the form "year:month:day hour:minute:second" splits on ':'
@@ -163,16 +163,16 @@ namespace PhotoLite
                         }
                         break;
 
-                    case 272:    // Camera Type
+                    case (int)ExifData.Camera:
                         photoItem.FileCamera = System.Text.Encoding.Default.GetString(propertyItem.Value).Replace("\0", "");
                         break;
-                    case 305:
+                    case (int)ExifData.Software:
                         photoItem.FileSoftware = System.Text.Encoding.Default.GetString(propertyItem.Value).Replace("\0", "");
                         break;
-                    case 2:
+                    case (int)ExifData.GpsLatitude:
                         photoItem.FileGpsLatitude = (new GPSRational(propertyItem.Value)).ToString();
                         break;
-                    case 4:
+                    case (int)ExifData.GpsLongitude:
                         photoItem.FileGpsLongitude = (new GPSRational(propertyItem.Value)).ToString();
                         break;
                     // Read but deliberately ignored.

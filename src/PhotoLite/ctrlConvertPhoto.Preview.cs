@@ -354,7 +354,7 @@ namespace PhotoLite {
 					checked {
 						_pImage.GetDataLine(i, pointer, w*(bpp/8), w*(bpp/8), 0);
 					}
-					ms.Write(imageData, 0, checked((int)w*(bpp/8)));
+					ms.Write(imageData, 0, checked(w*(bpp/8)));
 				}
 				byteHandle.Free();
 
@@ -363,14 +363,12 @@ namespace PhotoLite {
 
 
 				System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
-				int width = w;
-				int height = h;
 
 				// Bgr32 has 32 bits per pixel, so width 1000 gives (32000 + 7) / 8 = 4000. Create
 				// expects rawImage rows of this length, which matches the rows written above; a
 				// 24 bit source takes Bgr24 and rows of 3000.
-				int rawStride = checked((width*pf.BitsPerPixel + 7)/8);
-				BitmapSource bitmapSource = BitmapSource.Create((int)width, (int)height, 96, 96, pf, null, rawImage, rawStride);
+				int rawStride = checked((w*pf.BitsPerPixel + 7)/8);
+				BitmapSource bitmapSource = BitmapSource.Create(w, h, 96, 96, pf, null, rawImage, rawStride);
 
 				// A frozen bitmap can be handed from the worker thread to the UI thread in
 				// RunWorkerCompleted. An unfrozen one would stay bound to the worker thread.
@@ -601,7 +599,7 @@ namespace PhotoLite {
 						checked {
 							_pImage.GetDataLine(i, pointer, w*(bpp/8), w*(bpp/8), 0);
 						}
-						ms.Write(imageData, 0, checked((int)w*(bpp/8)));
+						ms.Write(imageData, 0, checked(w*(bpp/8)));
 					}
 					byteHandle.Free();
 
@@ -616,13 +614,11 @@ namespace PhotoLite {
 
 
 					System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
-					int width = w;
-					int height = h;
 
-					int rawStride = checked((width*pf.BitsPerPixel + 7)/8);
+					int rawStride = checked((w*pf.BitsPerPixel + 7)/8);
 					BitmapSource bitmapSource;
 					try {
-						bitmapSource = BitmapSource.Create((int)width, (int)height, 96, 96, pf, null, rawImage, rawStride);
+						bitmapSource = BitmapSource.Create(w, h, 96, 96, pf, null, rawImage, rawStride);
 					} catch {
 						return;
 					}
@@ -713,7 +709,7 @@ namespace PhotoLite {
 						checked {
 							_pImage.GetDataLine(i, pointer, w*(bpp/8), w*(bpp/8), 0);
 						}
-						ms.Write(imageData, 0, checked((int)w*(bpp/8)));
+						ms.Write(imageData, 0, checked(w*(bpp/8)));
 					}
 					byteHandle.Free();
 
@@ -721,11 +717,9 @@ namespace PhotoLite {
 
 
 					System.Windows.Media.PixelFormat pf = bpp == 24 ? System.Windows.Media.PixelFormats.Bgr24 : System.Windows.Media.PixelFormats.Bgr32;
-					int width = w;
-					int height = h;
 
-					int rawStride = checked((width*pf.BitsPerPixel + 7)/8);
-					BitmapSource bitmapSource = BitmapSource.Create((int)width, (int)height, 96, 96, pf, null, rawImage, rawStride);
+					int rawStride = checked((w*pf.BitsPerPixel + 7)/8);
+					BitmapSource bitmapSource = BitmapSource.Create(w, h, 96, 96, pf, null, rawImage, rawStride);
 
 					bitmapSource.Freeze();
 					e.Result = bitmapSource;

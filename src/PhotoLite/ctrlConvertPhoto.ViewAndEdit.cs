@@ -372,11 +372,11 @@ namespace PhotoLite
         {
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                // sender is null when the preview handler forwards here, and a null cast to Image
-                // never equals imgDualOriginal, so the forwarded call does not bounce back.
+                // sender is null when the preview handler forwards here, and a null sender never
+                // equals imgDualOriginal, so the forwarded call does not bounce back.
                 // Without this check the two MouseMove handlers would keep calling each other
                 // until the stack overflows.
-                if ((System.Windows.Controls.Image)sender == imgDualOriginal)
+                if (sender == imgDualOriginal)
                     imgDualPreview_MouseMove(null, null);
 
                 Point point_end = Mouse.GetPosition(null);
@@ -413,7 +413,7 @@ namespace PhotoLite
                 // Same guard as in imgDualOriginal_MouseMove. Only a real event from
                 // imgDualPreview forwards the move, so the null-sender call coming from the
                 // original pane stops here.
-                if ((System.Windows.Controls.Image)sender == imgDualPreview)
+                if (sender == imgDualPreview)
                     imgDualOriginal_MouseMove(null, null);
 
                 Point point_end = Mouse.GetPosition(null);
@@ -449,7 +449,7 @@ namespace PhotoLite
             {
                 // Forwarded calls arrive with a null sender and stop here, which keeps the two
                 // split handlers from calling each other forever.
-                if ((System.Windows.Controls.Image)sender == imgSplitPreview)
+                if (sender == imgSplitPreview)
                     imgSplitOriginal_MouseMove(null, null);
 
                 Point point_end = Mouse.GetPosition(null);
@@ -485,7 +485,7 @@ namespace PhotoLite
             {
                 // Same guard: only a genuine event on imgSplitOriginal forwards to the preview
                 // handler.
-                if ((System.Windows.Controls.Image)sender == imgSplitOriginal)
+                if (sender == imgSplitOriginal)
                     imgSplitPreview_MouseMove(null, null);
 
                 Point point_end = Mouse.GetPosition(null);
