@@ -227,7 +227,7 @@ namespace PhotoLite
             // Any failure while creating the COM objects ends the job with no file and shows the
             // message; RunWorkerCompleted still runs.
             HDX4ImageProcessorLoader pHDX4Loader = null;
-            CPPImageProcessor pHDX4Image = null;
+            CPPImageProcessor pHDX4ImageProcessor = null;
             IPPImageNaturalEnhancer pHDX4NaturalEnhancer = null;
             IPPResizerFilter pResizer = null;
             IPPImageRotation pRotator = null;
@@ -243,7 +243,7 @@ namespace PhotoLite
                 pHDX4NaturalEnhancer = pHDX4Loader.GetImageEnhancer();
 
                 // HD-X4 image processor instance
-                pHDX4Image = pHDX4Loader.GetHDX4ImageProcessorObject();
+                pHDX4ImageProcessor = pHDX4Loader.GetHDX4ImageProcessorObject();
 
                 // We will work with resize methods
                 pResizer = pHDX4Loader.GetResizer();
@@ -252,11 +252,11 @@ namespace PhotoLite
                 pRotator = pHDX4Loader.GetImageRotator();
 
                 // we will work with 3 image objects during in HD-X4 image processing class, create them
-                pTempImage = pHDX4Loader.GetImage2(pHDX4Image);
+                pTempImage = pHDX4Loader.GetImage2(pHDX4ImageProcessor);
                 // pTempImageResult receives the inversion and resize output, pTempImageEffect the
                 // rotation output.
-                pTempImageResult = pHDX4Loader.GetImage2(pHDX4Image);
-                pTempImageEffect = pHDX4Loader.GetImage2(pHDX4Image);
+                pTempImageResult = pHDX4Loader.GetImage2(pHDX4ImageProcessor);
+                pTempImageEffect = pHDX4Loader.GetImage2(pHDX4ImageProcessor);
             }
             catch (Exception ex)
             {

@@ -741,7 +741,7 @@ namespace PhotoLite
 
   
 
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void mainMenu_BatchProcessing_Click(object sender, RoutedEventArgs e)
         {
             MakeVisible(ucBatchProcessing);
         }

@@ -198,9 +198,9 @@ namespace PhotoLite
 			string sAppKey = this.mainWindow.g_sAppRegKey + "\\Settings";
 			// Only UseSourceDirs is stored here, as DWord 0 or 1. CreateSubKey creates the
 			// Settings key if it is missing.
-			RegistryKey subkObptions = Registry.CurrentUser.CreateSubKey ( sAppKey );
-			subkObptions.SetValue ( "UseSourceDirs", BoolToInt ( this.checkBox_UseSourceFolder.IsChecked.Value ), RegistryValueKind.DWord );
-			subkObptions.Close ( );
+			RegistryKey subkOptions = Registry.CurrentUser.CreateSubKey ( sAppKey );
+			subkOptions.SetValue ( "UseSourceDirs", BoolToInt ( this.checkBox_UseSourceFolder.IsChecked.Value ), RegistryValueKind.DWord );
+			subkOptions.Close ( );
 
 			// Verweise auf alle gemeinsmam verwendete Steuerelementen
 			this.mainWindow.ucSettings.comboFormat.SelectedIndex = this.comboFormat.SelectedIndex;

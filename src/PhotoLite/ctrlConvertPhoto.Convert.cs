@@ -37,7 +37,7 @@ namespace PhotoLite
 
             if (photoItem == null) return;
 
-            string sOutputFileName = (String)((ComboBoxItem)comboFormat.Items[comboFormat.SelectedIndex]).Content;
+            string sOutputFormat = (String)((ComboBoxItem)comboFormat.Items[comboFormat.SelectedIndex]).Content;
             string sDestinationPath = filename;
 
             string sSizeSelection = (String)((ComboBoxItem)comboSize.Items[comboSize.SelectedIndex]).Content;
@@ -126,7 +126,7 @@ namespace PhotoLite
 
             bool bUseSourceFilename = true;
 
-            PicConverter pc = new PicConverter(this, photoItem.FileLink, sDestinationPath, bEnhance, iEnhancement, bUseAutoColor, iTargetX, iTargetY, iClipMode, iQuality, sOutputFileName, m_nPseudoProgress, bResize, bRadio_BlackBorder, bRadio_CutBorder, bRadio_StretchBorder, iRotation, false, bUseWhiteBgColor, bUseSourceFilename, null, mainWindow.g_sAppTitle);
+            PicConverter pc = new PicConverter(this, photoItem.FileLink, sDestinationPath, bEnhance, iEnhancement, bUseAutoColor, iTargetX, iTargetY, iClipMode, iQuality, sOutputFormat, m_nPseudoProgress, bResize, bRadio_BlackBorder, bRadio_CutBorder, bRadio_StretchBorder, iRotation, false, bUseWhiteBgColor, bUseSourceFilename, null, mainWindow.g_sAppTitle);
             pc.convertFile();
         }
 
@@ -272,11 +272,11 @@ namespace PhotoLite
                 // copy format from settings
                 comboFormat.SelectedIndex = mainWindow.ucSettings.comboFormat.SelectedIndex;
 
-                string sOutputFileName = (String)((ComboBoxItem)comboFormat.Items[comboFormat.SelectedIndex]).Content;
+                string sOutputFormat = (String)((ComboBoxItem)comboFormat.Items[comboFormat.SelectedIndex]).Content;
                 string tmpFilePath = photoItem.FileLink;
                 // For example, folder "D:\Out\", name "img1" and format "JPG" give
                 // "D:\Out\img1.jpg".
-                string sDestinationPath = TextboxConvertPath.Text + photoItem.FileName + "." + sOutputFileName.ToLower();
+                string sDestinationPath = TextboxConvertPath.Text + photoItem.FileName + "." + sOutputFormat.ToLower();
 
                 // send conversion
                 string sSizeSelection = (String)((ComboBoxItem)comboSize.Items[comboSize.SelectedIndex]).Content;
@@ -388,7 +388,7 @@ namespace PhotoLite
                     sAddCustomString = sAddCustomString.Replace("|", "");
                 }
 
-                PicConverter pc = new PicConverter(this, tmpFilePath, sDestinationPath, bEnhance, iEnhancement, bUseAutoColor, iTargetX, iTargetY, iClipMode, iQuality, sOutputFileName, m_nPseudoProgress, bResize, bRadio_BlackBorder, bRadio_CutBorder, bRadio_StretchBorder, iRotation, false, bUseWhiteBgColor, bUseSourceFilename, sAddCustomString, mainWindow.g_sAppTitle);
+                PicConverter pc = new PicConverter(this, tmpFilePath, sDestinationPath, bEnhance, iEnhancement, bUseAutoColor, iTargetX, iTargetY, iClipMode, iQuality, sOutputFormat, m_nPseudoProgress, bResize, bRadio_BlackBorder, bRadio_CutBorder, bRadio_StretchBorder, iRotation, false, bUseWhiteBgColor, bUseSourceFilename, sAddCustomString, mainWindow.g_sAppTitle);
                 pc.convertFile();
             }
             else

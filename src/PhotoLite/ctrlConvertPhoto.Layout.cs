@@ -130,9 +130,9 @@ namespace PhotoLite
         internal Grid gridCompareView;
         internal TextBlock txtCompareOriginal;
         internal TextBlock txtCompareEnhanced;
-        internal ScrollViewer scrollListOriginal;
+        internal ScrollViewer scrollSingleOriginal;
         internal Image imgSingleOriginal;
-        internal ScrollViewer scrollListPreview;
+        internal ScrollViewer scrollSinglePreview;
         internal Image imgSinglePreview;
         internal TranslateTransform imageTransform;
         internal Grid gridDualView;
@@ -235,7 +235,7 @@ namespace PhotoLite
         internal Button btnCancelConvert;
         internal Button btnConvertDone;
         internal CheckBox checkBoxShutdown;
-        internal StackPanel stackManuelEnhance;
+        internal StackPanel stackManualEnhance;
         internal Slider qualitySlider;
         internal CheckBox checkAutoColor;
 
@@ -346,18 +346,18 @@ namespace PhotoLite
             imgSingleOriginal.MouseLeftButtonDown += imgSingleOriginal_MouseLeftButtonDown;
             imgSingleOriginal.MouseLeftButtonUp += imgSingleOriginal_MouseLeftButtonUp;
             imgSingleOriginal.MouseMove += imgSingleOriginal_MouseMove;
-            scrollListOriginal = new ScrollViewer { Content = imgSingleOriginal };
-            Grid.SetRow(scrollListOriginal, 1);
-            gridCompareView.Children.Add(scrollListOriginal);
+            scrollSingleOriginal = new ScrollViewer { Content = imgSingleOriginal };
+            Grid.SetRow(scrollSingleOriginal, 1);
+            gridCompareView.Children.Add(scrollSingleOriginal);
 
             imageTransform = new TranslateTransform();
             imgSinglePreview = new Image { RenderTransform = imageTransform };
             imgSinglePreview.MouseLeftButtonDown += imgSinglePreview_MouseLeftButtonDown;
             imgSinglePreview.MouseLeftButtonUp += imgSinglePreview_MouseLeftButtonUp;
             imgSinglePreview.MouseMove += imgSinglePreview_MouseMove;
-            scrollListPreview = new ScrollViewer { Content = imgSinglePreview };
-            Grid.SetRow(scrollListPreview, 1);
-            gridCompareView.Children.Add(scrollListPreview);
+            scrollSinglePreview = new ScrollViewer { Content = imgSinglePreview };
+            Grid.SetRow(scrollSinglePreview, 1);
+            gridCompareView.Children.Add(scrollSinglePreview);
 
             // Dual view
             gridDualView = new Grid();
@@ -738,19 +738,19 @@ namespace PhotoLite
             PlaceInRows(gridConvert, "Auto");
 
             // Manual enhancement
-            stackManuelEnhance = new StackPanel();
-            settingsPanel.Children.Add(stackManuelEnhance);
+            stackManualEnhance = new StackPanel();
+            settingsPanel.Children.Add(stackManualEnhance);
 
             qualitySlider = new Slider { Minimum = 0, Maximum = 100, Value = 50, Width = 150 };
             qualitySlider.PreviewMouseLeftButtonUp += qualitySlider_PreviewMouseLeftButtonUp;
             qualitySlider.ValueChanged += qualitySlider_ValueChanged;
             qualitySlider.KeyUp += qualitySlider_KeyUp;
-            stackManuelEnhance.Children.Add(qualitySlider);
+            stackManualEnhance.Children.Add(qualitySlider);
 
             checkAutoColor = new CheckBox { Content = "Auto colour" };
             checkAutoColor.Checked += checkAutoColor_Checked;
             checkAutoColor.Unchecked += checkAutoColor_Unchecked;
-            stackManuelEnhance.Children.Add(checkAutoColor);
+            stackManualEnhance.Children.Add(checkAutoColor);
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace PhotoLite {
 			bAutoOptimize = true;
 
 			// hide manual tune down control
-			stackManuelEnhance.Visibility = System.Windows.Visibility.Hidden;
+			stackManualEnhance.Visibility = System.Windows.Visibility.Hidden;
 
 			// check if other thread is running
 			try { if(bgPreview.IsBusy || bgEnhance.IsBusy) return; } catch { return; }
@@ -222,7 +222,7 @@ namespace PhotoLite {
 			bAutoOptimize = false;
 
 			// display manual tune down control
-			stackManuelEnhance.Visibility = System.Windows.Visibility.Visible;
+			stackManualEnhance.Visibility = System.Windows.Visibility.Visible;
 
 
 			// check if other thread is running
@@ -896,8 +896,8 @@ namespace PhotoLite {
 
 						// number will only be added if there is already a file
 
-						for(int _iRand = 0; File.Exists(_sSelectedString + _sDisplayString + "." + _sFormat); ++_iRand) {
-							_sDisplayString = string.Format("_{0:0000}", _iRand);
+						for(int _iNumber = 0; File.Exists(_sSelectedString + _sDisplayString + "." + _sFormat); ++_iNumber) {
+							_sDisplayString = string.Format("_{0:0000}", _iNumber);
 						}
 
 					}

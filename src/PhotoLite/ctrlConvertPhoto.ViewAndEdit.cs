@@ -111,10 +111,10 @@ namespace PhotoLite
                                
             // Hidden, unlike Disabled, still lets the content be larger than the viewport, so Full
             // size can be panned by dragging while no scrollbars show.
-            scrollListPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
-            scrollListPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
-            scrollListOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
-            scrollListOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
+            scrollSinglePreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
+            scrollSinglePreview.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
+            scrollSingleOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
+            scrollSingleOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
 
             scrollDualPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
             scrollDualPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
@@ -166,10 +166,10 @@ namespace PhotoLite
 
             // Disabled measures the image within the viewport, so nothing can scroll and
             // drag-panning has no effect in Fill and Fit.
-            scrollListPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSinglePreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSinglePreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSingleOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSingleOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
 
             scrollDualPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
             scrollDualPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
@@ -218,10 +218,10 @@ namespace PhotoLite
             System.Xml.XmlNode nodeOne = root.SelectSingleNode("/PhotoLite/Menu/@MENU_VIEW_FITSIZE");
             txtTabViewSize.Text = nodeOne.Value;
 
-            scrollListPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
-            scrollListOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSinglePreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSinglePreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSingleOriginal.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+            scrollSingleOriginal.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
 
             scrollDualPreview.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
             scrollDualPreview.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
@@ -283,8 +283,8 @@ namespace PhotoLite
             // drift.
             refPoint = Mouse.GetPosition(null);
 
-            hInitOffset = scrollListPreview.HorizontalOffset;
-            vInitOffset = scrollListPreview.VerticalOffset;
+            hInitOffset = scrollSinglePreview.HorizontalOffset;
+            vInitOffset = scrollSinglePreview.VerticalOffset;
 
             // Marks the press as consumed so it does not bubble further up to parent elements.
             e.Handled = true;
@@ -301,7 +301,7 @@ namespace PhotoLite
             {
                 // Keeps the original pane panned in step with the preview.
                 // imgSingleOriginal_MouseMove never calls back, so no guard is needed. It reuses
-                // refPoint and the offsets captured from scrollListPreview, so both panes land on
+                // refPoint and the offsets captured from scrollSinglePreview, so both panes land on
                 // the same offset.
                 imgSingleOriginal_MouseMove(sender,e);
 
@@ -310,15 +310,15 @@ namespace PhotoLite
                 // Dragging moves the content with the cursor, so the offset grows as the mouse
                 // moves left or up. Example: press at X=500 with HorizontalOffset 200, move to
                 // X=420, and the new offset is 500-420+200=280.
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
                 // Negative targets are skipped rather than set to 0, so a drag past the left or
                 // top edge leaves that axis at its last offset.
-                if (horizontue_offset >= 0)
-                    scrollListPreview.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollSinglePreview.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
-                    scrollListPreview.ScrollToVerticalOffset(vertical_offset);
+                    scrollSinglePreview.ScrollToVerticalOffset(vertical_offset);
             }
         }
 
@@ -326,8 +326,8 @@ namespace PhotoLite
         {
             refPoint = Mouse.GetPosition(null);
 
-            hInitOffset = scrollListOriginal.HorizontalOffset;
-            vInitOffset = scrollListOriginal.VerticalOffset;
+            hInitOffset = scrollSingleOriginal.HorizontalOffset;
+            vInitOffset = scrollSingleOriginal.VerticalOffset;
 
             e.Handled = true;
         }
@@ -343,13 +343,13 @@ namespace PhotoLite
             {
                 Point point_end = Mouse.GetPosition(null);
 
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
-                if (horizontue_offset >= 0)
-                    scrollListOriginal.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollSingleOriginal.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
-                    scrollListOriginal.ScrollToVerticalOffset(vertical_offset);
+                    scrollSingleOriginal.ScrollToVerticalOffset(vertical_offset);
             }
         }
 
@@ -381,11 +381,11 @@ namespace PhotoLite
 
                 Point point_end = Mouse.GetPosition(null);
 
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
-                if (horizontue_offset >= 0)
-                    scrollDualOriginal.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollDualOriginal.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
                     scrollDualOriginal.ScrollToVerticalOffset(vertical_offset);
             }
@@ -418,11 +418,11 @@ namespace PhotoLite
 
                 Point point_end = Mouse.GetPosition(null);
 
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
-                if (horizontue_offset >= 0)
-                    scrollDualPreview.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollDualPreview.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
                     scrollDualPreview.ScrollToVerticalOffset(vertical_offset);
             }
@@ -454,11 +454,11 @@ namespace PhotoLite
 
                 Point point_end = Mouse.GetPosition(null);
 
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
-                if (horizontue_offset >= 0)
-                    scrollSplitPreview.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollSplitPreview.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
                     scrollSplitPreview.ScrollToVerticalOffset(vertical_offset);
             }
@@ -490,11 +490,11 @@ namespace PhotoLite
 
                 Point point_end = Mouse.GetPosition(null);
 
-                double horizontue_offset = refPoint.X - point_end.X + hInitOffset;
+                double horizontal_offset = refPoint.X - point_end.X + hInitOffset;
                 double vertical_offset = refPoint.Y - point_end.Y + vInitOffset;
 
-                if (horizontue_offset >= 0)
-                    scrollSplitOriginal.ScrollToHorizontalOffset(horizontue_offset);
+                if (horizontal_offset >= 0)
+                    scrollSplitOriginal.ScrollToHorizontalOffset(horizontal_offset);
                 if (vertical_offset >= 0)
                     scrollSplitOriginal.ScrollToVerticalOffset(vertical_offset);
             }

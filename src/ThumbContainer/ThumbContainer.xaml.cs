@@ -50,9 +50,9 @@ namespace ThumbContainer
                 this.bgImageLoader.DoWork += new DoWorkEventHandler(bgImageLoader_DoWork);
                 this.bgImageLoader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgImageLoader_RunWorkerCompleted);
 
-                this.MovieLabel.Text = PhotoItem.FileName;
+                this.PhotoLabel.Text = PhotoItem.FileName;
                 curBitmapPath = PhotoItem.FileLink;
-                this.MovieCheck.IsChecked = PhotoItem.IsSelected;
+                this.PhotoCheck.IsChecked = PhotoItem.IsSelected;
                 // The item's PropertyChanged holds a reference to this view, so the view stays
                 // reachable as long as the item does.
                 curPhotoItem.PropertyChanged += new PropertyChangedEventHandler(ThumbView_PropertyChanged);
@@ -102,7 +102,7 @@ namespace ThumbContainer
             {
                 try
                 {
-                    this.MovieThumb.Source = biCurPreview;
+                    this.PhotoThumb.Source = biCurPreview;
                 }
                 catch
                 {}
@@ -134,7 +134,7 @@ namespace ThumbContainer
                 {
                     LoadThumb();
                 }
-                this.MovieThumb.Source = biCurPreview;
+                this.PhotoThumb.Source = biCurPreview;
             }
 
             private void ThumbView_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -143,11 +143,11 @@ namespace ThumbContainer
                 // to the item.
                 if (e.PropertyName == "IsSelected")
                 {
-                    this.MovieCheck.IsChecked = curPhotoItem.IsSelected;
+                    this.PhotoCheck.IsChecked = curPhotoItem.IsSelected;
                 }
             }
 
-            private void MovieCheck_Checked(object sender, RoutedEventArgs e)
+            private void PhotoCheck_Checked(object sender, RoutedEventArgs e)
             {
                 if (curPhotoItem == null) { return; }
                 try
@@ -157,7 +157,7 @@ namespace ThumbContainer
                 catch{}
             }
 
-            private void MovieCheck_Unchecked(object sender, RoutedEventArgs e)
+            private void PhotoCheck_Unchecked(object sender, RoutedEventArgs e)
             {
                 if (curPhotoItem == null) { return; }
                 try
