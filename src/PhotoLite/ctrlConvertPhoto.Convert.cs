@@ -605,8 +605,6 @@ namespace PhotoLite
 
             // sinc converter
             mainWindow.ucBatchProcessing.TextboxConvertPath.Text = sPathShowName;
-
-            mainWindow.ucBatchProcessing.TextboxConvertPath.Text = sPathShowName;
         }
 
         private void btnCancelConvert_Click(object sender, RoutedEventArgs e)

@@ -72,7 +72,7 @@ namespace PhotoLite
                     {
                         // The preview is attached at 640x480, the size of pictureBox. An
                         // exception from Attach counts as not attached.
-                        attached = (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && ((cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice).Attach(640, 480, hwnd);
+                        attached = (cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice != null && ((cmbDevices.SelectedItem as ComboBoxItem).Tag as CaptureDevice).Attach(640, 480, hwnd);
                     }
                     catch 
                     {

@@ -72,7 +72,7 @@ namespace PhotoLite
         {
             Process webProcess = new Process();
 
-            webProcess.StartInfo.FileName = @WebUrl;
+            webProcess.StartInfo.FileName = WebUrl;
 
             try
             {
